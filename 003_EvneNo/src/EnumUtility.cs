@@ -73,7 +73,7 @@ namespace EvneNo {
             return value.ToString().GetTitleFromCompoundWords();
         }
 
-        public static bool IsDefined(Enum value) {
+        public static bool IsDefined(this Enum value) {
             if(value == null) {
                 throw new ArgumentNullException(nameof(value));
             }

@@ -22,7 +22,7 @@ namespace EvneNo {
         /// <summary>
         /// This and the next constructor leave Path null, which marks exclusion or a rename only.
         /// </summary>
-        public GenerateTypeScriptAttribute(bool include) {
+        public GenerateTypeScriptAttribute(bool include = true) {
             Exclude = !include;
         }
 

@@ -216,7 +216,7 @@ namespace EvneNo
         /// </summary>
         /// <param name="words">The words that are written in CamelCase.</param>
         /// <returns>The new title string version of the compound words specified.</returns>
-        public static string GetTitleFromCompoundWords(string words)
+        public static string GetTitleFromCompoundWords(this string words)
         {
             if (String.IsNullOrEmpty(words))
             {

@@ -1,0 +1,5 @@
+namespace EvneNo {
+    public interface ICloneable<out T> {
+        T Clone();
+    }
+}

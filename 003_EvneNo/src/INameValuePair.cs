@@ -1,0 +1,6 @@
+namespace EvneNo {
+    public interface INameValuePair {
+        string Name { get; set; }
+        object Value { get; set; }
+    }
+}

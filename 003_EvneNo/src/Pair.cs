@@ -1,0 +1,15 @@
+namespace EvneNo {
+    /// <summary>
+    /// A pair of values; the first is fixed at creation, the second may change.
+    /// </summary>
+    public class Pair<T1, T2> {
+        public Pair(T1 first, T2 second) {
+            First = first;
+            Second = second;
+        }
+
+        public T1 First { get; }
+
+        public T2 Second { get; set; }
+    }
+}
