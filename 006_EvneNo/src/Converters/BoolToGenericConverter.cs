@@ -59,13 +59,11 @@ namespace EvneNo.Converters
                 throw new InvalidOperationException("The target must be a boolean.");
             }
 
-            // Reference equality, so boxed values that are equal but distinct instances match
-            // neither and give UnsetValue.
-            if (value == TrueValue)
+            if (Equals(value, TrueValue))
             {
                 return true;
             }
-            else if (value == FalseValue)
+            else if (Equals(value, FalseValue))
             {
                 return false;
             }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace EvneNo.Interactivity
+{
+    public interface ISelectedTarget<T>
+    {
+        IList<T> Selected { get; }
+    }
+}

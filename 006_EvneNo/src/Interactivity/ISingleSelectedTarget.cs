@@ -1,0 +1,7 @@
+namespace EvneNo.Interactivity
+{
+    public interface ISingleSelectedTarget<T>
+    {
+        T Selected { get; }
+    }
+}

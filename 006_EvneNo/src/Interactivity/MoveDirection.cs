@@ -1,0 +1,10 @@
+namespace EvneNo.Interactivity
+{
+    public enum MoveDirection
+    {
+        Up,
+        Down,
+        Top,
+        Bottom
+    }
+}
