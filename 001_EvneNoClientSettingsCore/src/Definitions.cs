@@ -127,7 +127,7 @@ namespace EvneNo.ClientSettings.Core
             // Version is stamped just before writing, so every save records a new value even when
             // nothing else changed.
             Version = VersionHelper.GetNewVersion();
-            XmlDocument doc = Serializer.ToXmlDocument(this);
+            var doc = Serializer.ToXmlDocument(this);
             doc.Save(filePath);
         }
 

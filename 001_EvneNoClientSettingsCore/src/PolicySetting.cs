@@ -15,7 +15,7 @@ namespace EvneNo.ClientSettings.Core
         /// <summary>
         /// Initializes a new instance of the <see cref="PolicySetting"/> class.
         /// </summary>
-        public PolicySetting() : this(null)
+        public PolicySetting() : this((string)null)
         {
         }
 

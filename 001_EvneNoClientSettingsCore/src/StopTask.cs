@@ -1,5 +1,3 @@
-using EvneNo.Constraint.Xaml;
-
 namespace EvneNo.ClientSettings.Core
 {
   /// <summary>
