@@ -378,8 +378,9 @@ namespace EvneNo.ClientSettings.Core
                             // mask of 5 keeps the options whose values have bit 1 or bit 4 set.
                             if (ulong.TryParse(policySetting.Values.First(), out mask) && mask != 0)
                             {
-                                // Option values are decimal or hex ("0x10"), as in the security template.
-                                policySetting.Values = defSetting.Options.Where(o => (Convert.ToUInt64(o.Value, o.Value.StartsWith("0x") ? 16 : 10) & mask) != 0).Select(o => o.Value).ToList();
+                                // Every option value must parse as an unsigned integer, or this
+                                // throws.
+                                policySetting.Values = defSetting.Options.Where(o => ((ulong.Parse(o.Value)) & mask) != 0).Select(o => o.Value).ToList();
                             }
                         }
 

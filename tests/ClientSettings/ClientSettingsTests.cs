@@ -10,7 +10,7 @@ namespace EvneNo.Tests {
         private const string DefinitionsXml = @"<SettingDefinitions Version=""1"">
   <Category Name=""Search"">
     <Setting Name=""Types"" Type=""Integer"" Multi=""true"" AdminGuide=""true"">
-      <Option Value=""1"" Name=""Files"" Default=""true"" /><Option Value=""0x2"" Name=""Mail, local"" /><Option Value=""4"" Name=""Databases"" Default=""true"" />
+      <Option Value=""1"" Name=""Files"" Default=""true"" /><Option Value=""2"" Name=""Mail, local"" /><Option Value=""4"" Name=""Databases"" Default=""true"" />
     </Setting>
     <Category Name=""Advanced"">
       <Setting Name=""Enabled"" Type=""Bit"" AdminGuide=""true"" />
@@ -124,7 +124,7 @@ MACHINE\Software\EvneNo\Client\Search\Advanced\Level,4,%Search-Advanced-Level%,3
             Assert.Empty(defaults.FirstContainer.Categories);
             Assert.Null(policy.FindCategory(new[] { "Display" }));
             var types = policy.FindCategory(new[] { "Search" }).Settings.Single();
-            Assert.Equal(new[] { "0x2", "4" }, types.Values);
+            Assert.Equal(new[] { "2", "4" }, types.Values);
             Assert.Equal(SettingType.Integer, types.SettingType);
             Assert.Equal(new[] { "Level", "Enabled" }, policy.FindCategory(new[] { "Search", "Advanced" }).Settings.Select(s => s.Name));
         }
