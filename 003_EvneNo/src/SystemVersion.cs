@@ -65,6 +65,7 @@ namespace EvneNo
             this.Major = major;
             // A Minor of -1 is what ToString checks to print the major number alone.
             this.Minor = -1;
+            this.Build = -1;
             this.Revision = -1;
         }
 

@@ -35,7 +35,8 @@ namespace EvneNo
                 throw new ArgumentNullException("provider");
             }
 
-            return (T)provider.GetCustomAttributes(typeof(T), inherit).Cast<T>().FirstOrDefault();
+            var attributes = provider is MemberInfo member ? Attribute.GetCustomAttributes(member, typeof(T), inherit) : provider.GetCustomAttributes(typeof(T), inherit);
+            return attributes.Cast<T>().FirstOrDefault();
         }
 
         /// <summary>
@@ -388,12 +389,19 @@ namespace EvneNo
 
         /// <summary>
         /// Reports true while the current thread is handling an exception. Either marshal call
-        /// reporting one is enough.
+        /// reporting one is enough; a runtime that cannot tell (Mono) gives false.
         /// </summary>
         public static bool IsInException()
         {
             //does the process' current execution stack contain an exception?
-            return Marshal.GetExceptionPointers() != IntPtr.Zero || Marshal.GetExceptionCode() != 0;
+            try
+            {
+                return Marshal.GetExceptionPointers() != IntPtr.Zero || Marshal.GetExceptionCode() != 0;
+            }
+            catch (Exception e) when (e is NotImplementedException || e is NotSupportedException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

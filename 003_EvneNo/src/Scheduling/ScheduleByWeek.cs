@@ -118,7 +118,7 @@ namespace EvneNo.Scheduling
             {
                 if (daysOfWeek.Contains(day))
                 {
-                    return firstAllowed.AddDays(day - firstAllowedDayOfWeek);
+                    return firstAllowed.AddDays((day - firstAllowedDayOfWeek + 7) % 7);
                 }
             }
             return null;
