@@ -108,7 +108,7 @@ namespace EvneNo
                 throw new ArgumentNullException("version");
             }
 
-            return new SystemVersion(version.Major, version.Minor, version.Build);
+            return new SystemVersion(version) { Revision = -1 };
         }
       
         /// <summary>
