@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
-using EvneNo.Logging;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
-using Category = Microsoft.Practices.EnterpriseLibrary.Logging.Category;
 
 namespace EvneNo
 {

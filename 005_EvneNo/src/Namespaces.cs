@@ -6,6 +6,7 @@ namespace EvneNo
   public static class Namespaces
   {
     public const string Serialization = "http://www.evneno.com";
+    public const string DataContract = Serialization;
     public const string Services = "http://www.evneno.com/Services";
     public const string ImportService = "http://www.evneno.com/Services/Import";
     public const string ManagementService = "http://www.evneno.com/Services/Management";

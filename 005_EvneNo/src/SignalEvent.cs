@@ -33,8 +33,8 @@ namespace EvneNo
         }
 
         /// <summary>
-        /// Reads through an exchange that writes the current value back, so the flag is unchanged.
+        /// Reads through a compare-exchange that never changes the flag.
         /// </summary>
-        public bool IsSet => Interlocked.Exchange(ref value, value) == 1;
+        public bool IsSet => Interlocked.CompareExchange(ref value, 0, 0) == 1;
     }
 }

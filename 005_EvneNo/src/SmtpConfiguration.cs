@@ -1,7 +1,7 @@
 using EvneNo.Config;
 using EvneNo.Mail;
 using EvneNo.Unity;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,8 +8,8 @@ using System.Reflection;
 using EvneNo.Security;
 using EvneNo.Unity;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
-using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 
 namespace EvneNo.Config
 {
@@ -124,7 +124,7 @@ namespace EvneNo.Config
                         commonConfigWatcher.Changed += handler;
                         commonConfigWatcher.Created += handler;
                         commonConfigWatcher.Deleted += handler;
-                        commonConfigWatcher.NotifyFilter = NotifyFilters.LastWrite;
+                        commonConfigWatcher.NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName;
                         commonConfigWatcher.EnableRaisingEvents = true;
                     }
 

@@ -21,6 +21,8 @@ namespace EvneNo.Config
 
     void Reject();
 
+    void Reset();
+
     void Reset(bool commit);
 
     bool IsDefault { get; }
@@ -37,6 +39,8 @@ namespace EvneNo.Config
     object DefaultValue { get; set; }
 
     ISettingValueParent Parent { get; }
+
+    void InitializeValue(string value);
 
     void InitializeValue(string value, bool raiseChanged);
   }

@@ -206,6 +206,11 @@ namespace EvneNo.Config
       }
     }
 
+    public void InitializeValue(string value)
+    {
+      InitializeValue(Deserialize(value));
+    }
+
     void ISettingValue.InitializeValue(string value, bool raiseChanged)
     {
       InitializeValue(Deserialize(value), raiseChanged);

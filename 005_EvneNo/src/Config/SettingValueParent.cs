@@ -100,7 +100,7 @@ namespace EvneNo.Config
     }
 
     /// <summary>
-    /// Goes one level down only: own settings, then the direct settings of each child section.
+    /// Own settings, then those of the child sections and their descendants.
     /// </summary>
     private IEnumerable<ISettingValue> GetAllSettings()
     {
@@ -108,7 +108,7 @@ namespace EvneNo.Config
       {
         yield return setting;
       }
-      foreach (var setting in sections.SelectMany(s => s.settings))
+      foreach (var setting in sections.SelectMany(s => s.GetAllSettings()))
       {
         yield return setting;
       }

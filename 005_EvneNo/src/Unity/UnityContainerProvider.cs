@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Microsoft.Practices.Unity;
+using Unity;
 namespace EvneNo.Unity
 {
     /// <summary>Unity container helper to get singleton unity container.</summary>

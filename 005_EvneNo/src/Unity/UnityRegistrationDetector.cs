@@ -1,5 +1,7 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Extension;
+using Unity.Events;
 
 namespace EvneNo.Unity
 {

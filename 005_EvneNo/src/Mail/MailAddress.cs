@@ -1,0 +1,9 @@
+namespace EvneNo.Mail
+{
+    public class MailAddress : System.Net.Mail.MailAddress
+    {
+        public MailAddress(string address) : base(address)
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EvneNo.Mail
+{
+    public class MailMessage : System.Net.Mail.MailMessage
+    {
+    }
+}
