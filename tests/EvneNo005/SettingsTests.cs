@@ -42,7 +42,9 @@ namespace EvneNo.Tests {
             Assert.Equal("one", ConfigHelper.GetAppSettingsValue("Key"));
             Assert.Equal(path, ConfigHelper.GetPathForFileConfigurationSource());
 
-            WriteConfig(path, "two");
+            WriteConfig(path + ".new", "two");
+            File.Delete(path);
+            File.Move(path + ".new", path);
             var watch = Stopwatch.StartNew();
             while(ConfigHelper.GetAppSettingsValue("Key") != "two" && watch.Elapsed < TimeSpan.FromSeconds(10)) {
                 Thread.Sleep(50);
