@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using Server.Exceptions;
-
 namespace EvneNo.Data
 {
 	/// <summary>

@@ -1,3 +1,6 @@
+using Unity;
+using Unity.Injection;
+
 namespace EvneNo.Data
 {
     using System;
@@ -13,12 +16,10 @@ namespace EvneNo.Data
     using System.Security.Cryptography;
     using System.Text;
     using Config;
-    using ExtendedServices;
     using Microsoft.Practices.EnterpriseLibrary.Common;
     using Microsoft.Practices.EnterpriseLibrary.Data;
     using Microsoft.Practices.EnterpriseLibrary.Data.Configuration;
     using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
-    using Microsoft.Practices.Unity;
     using SqlBuilder;
     using Unity;
 
@@ -110,7 +111,7 @@ namespace EvneNo.Data
                     // This is checked again under the lock so that concurrent first readers
                     // decrypt only once.
                     return databasePassword
-                        ?? (databasePassword = DecryptDatabasePassword(ConfigHelper.GetAppSettingsValue(DatabasePasswordAppKey)));
+                        ?? (databasePassword = DecryptDatabasePassword(ConfigHelper.GetAppSettingsValue(DatabasePasswordAppKey, false)));
                 }
             }
         }
@@ -675,11 +676,11 @@ namespace EvneNo.Data
 
                 using (var reader = CreateReader(sql, CommandBehavior.SingleRow)) {
                     if (!reader.Read())
-                        return new SqlFileProxyStream(null, this);
+                        return new SqlFileProxyStream(null, openTransaction ? this : null);
 
                     var path = reader.GetNString(0);
                     if (StringUtility.IsNullOrEmpty(path))
-                        return new SqlFileProxyStream(null, this);
+                        return new SqlFileProxyStream(null, openTransaction ? this : null);
                     using (var fileStream = new Disposer<SqlFileStream>()) {
                         // Write-only is promoted to ReadWrite; passing Write straight through to
                         // SqlFileStream is not done here.

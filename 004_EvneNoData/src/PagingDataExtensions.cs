@@ -26,7 +26,7 @@ namespace EvneNo.Data
 				sqlIf.Conditions.Add(new SqlCondition("@@ROWCOUNT", SqlComparisonOperator.GreaterOrEqual, ValueMode.Raw, data.Limit));
 				sqlIf.Statements = countSqlStatements;
 
-				return new SqlStatementCollection(singleLine: false)
+				return new SqlStatementCollection(separateStatements: false)
 				{
 					sqlIf
 				};

@@ -5,8 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using EvneNo.Data.SqlBuilder;
 using EvneNo.Unity;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 
 namespace EvneNo.Data
 {

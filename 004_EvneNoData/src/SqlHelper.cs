@@ -9,7 +9,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using EvneNo.Data.SqlBuilder;
-using EvneNo.Server;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using Microsoft.SqlServer.Server;
@@ -649,7 +648,7 @@ namespace EvneNo.Data
 
          var subSelect = new SqlSelect(select.Cte.Alias);
          subSelect.AddField("*");
-         subSelect.Where.Add(GetFieldName(select.Cte.Alias, select.Fields[0].Alias), SqlComparisonOperator.Equals, conditionField);
+         subSelect.Where.Add(GetFieldName(select.Cte.Alias, select.Fields[0].Alias), SqlComparisonOperator.Equals, ValueMode.Raw, conditionField);
 
          // The caller gets NOT EXISTS over the CTE, matching its Id against conditionField.
          condition = new SqlCondition(subSelect.ToString(), SqlComparisonOperator.NotExists);

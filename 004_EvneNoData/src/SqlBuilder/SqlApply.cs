@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using EvneNo.Server.Utility;
 
 namespace EvneNo.Data.SqlBuilder
 {

@@ -14,9 +14,10 @@ namespace EvneNo.Data.SqlBuilder
 
         /// <summary>
         /// Falls back to the database password when Password is null; the password is escaped so
-        /// braces survive use as a format string.
+        /// braces survive use as a format string. The {0} placeholder goes in raw, so the column's
+        /// value is encrypted.
         /// </summary>
-        protected override string Wrapper => SqlHelper.GetEncryptField("{0}",
+        protected override string Wrapper => SqlHelper.GetEncryptField(new SqlSimpleClause("{0}"),
             StringUtility.ReplaceForFormat(Password ?? DbHelper.DatabasePassword));
 
 

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-using Cms;
-
 namespace EvneNo.Data.SqlBuilder
 {
     /// <summary>
@@ -49,7 +47,7 @@ namespace EvneNo.Data.SqlBuilder
             // fill in all the complete details of the dbtable.
             foreach (SqlTableColumn column in table.Columns)
             {
-                AddField(column.Name, null); // set the value to null which will force it into the null token.
+                AddField(column.Name, (object)null); // set the value to null which will force it into the null token.
             }
         }
 
