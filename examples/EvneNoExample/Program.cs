@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using EvneNo;
+using EvneNo.Config;
 using EvneNo.Scheduling;
 
 namespace EvneNoExample {
@@ -25,6 +27,13 @@ namespace EvneNoExample {
 
             var crc = new Crc32().ComputeHash(Encoding.UTF8.GetBytes("Hello, EvneNo"));
             Console.WriteLine("CRC-32C of \"Hello, EvneNo\": {0}", ConversionHelper.BytesToHexString(crc));
+
+            var file = Path.Combine(Path.GetTempPath(), "Common.config");
+            File.WriteAllText(file, "<configuration><appSettings><add key=\"ReportFolder\" value=\"/srv/reports\" /></appSettings></configuration>");
+            ConfigHelper.RegisterFileConfigurationSource(file);
+            Console.WriteLine("ReportFolder from {0}: {1}", ConfigHelper.GetPathForFileConfigurationSource(), ConfigHelper.GetAppSettingsValue("ReportFolder"));
+            ConfigHelper.Dispose();
+            File.Delete(file);
             return 0;
         }
     }
