@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
-using System.IO;
 using EvneNo.Data.SqlBuilder;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 
@@ -57,6 +56,7 @@ namespace EvneNo.Data
 
         int GetTotalCount(SqlSelect sql, int sourceCount);
 
-        SqlFileProxyStream OpenFileStream(Guid id, SqlFieldName dataColumn, FileAccess fileAccess = FileAccess.ReadWrite, FileOptions fileOptions = FileOptions.SequentialScan, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted);
+        // DbHelper.OpenFileStream stays off the interface: SqlFileStream exists only on Windows,
+        // and a member naming it would keep IDb and DbHelper from loading elsewhere.
     }
 }

@@ -86,6 +86,8 @@ namespace EvneNo.Data
 
         public override int ExecuteNonQuery(EvneNo.Data.SqlBuilder.ISqlClause sql)
         {
+            // Opened here as the readers do, so a statement can run first on a new helper.
+            OpenConnection();
             using (IDbCommand c = CreateCommand(sql))
             {
                 return c.ExecuteNonQuery();

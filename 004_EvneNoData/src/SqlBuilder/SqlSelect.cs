@@ -300,10 +300,12 @@ namespace EvneNo.Data.SqlBuilder
          }
 
          sb.Append( "SELECT " );
-         AppendTopClause( sb );
 
+         // T-SQL wants DISTINCT before TOP.
          if( Distinct )
             sb.Append( "DISTINCT " );
+
+         AppendTopClause( sb );
 
          // The row number column is appended after the user fields, so it is the last column of
          // the inner query.
