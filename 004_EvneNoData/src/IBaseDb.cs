@@ -37,46 +37,4 @@ namespace EvneNo.Data
 
         DataRowReader CreateReader(string spName, params object[] parameters);
     }
-
-    /// <summary>
-    /// A SQLite database file (see SQLiteDataHelper).
-    /// </summary>
-    public interface ISQLiteDb : IBaseDb
-    {
-        void Open(string path, string key, bool readOnly, bool utf16);
-
-        void Compact();
-    }
-
-    /// <summary>
-    /// The command timeout and batch size the data helpers use (see DbSettingsProvider).
-    /// </summary>
-    public interface IDbSettingsProvider
-    {
-        int Timeout { get; }
-
-        uint BatchSize { get; }
-    }
-
-    public enum DbObjectType
-    {
-        Table,
-        View,
-        StoredProcedure,
-        ScalarFunction,
-        InlineTableValuedFunction,
-        MultiStatementTableValuedFunction
-    }
-
-    /// <summary>
-    /// SQL Server error numbers that SqlHelper.IsSafeError treats as expected (connection loss,
-    /// timeouts, deadlocks) rather than as faults of the code.
-    /// </summary>
-    public enum SqlErrorCode
-    {
-        Timeout = -2,
-        Deadlock = 1205,
-        CannotOpenDatabase = 4060,
-        LoginFailed = 18456
-    }
 }

@@ -1,0 +1,12 @@
+namespace EvneNo.Data
+{
+    public enum DbObjectType
+    {
+        Table,
+        View,
+        StoredProcedure,
+        ScalarFunction,
+        InlineTableValuedFunction,
+        MultiStatementTableValuedFunction
+    }
+}

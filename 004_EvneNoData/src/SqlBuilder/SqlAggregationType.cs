@@ -1,0 +1,11 @@
+namespace EvneNo.Data.SqlBuilder
+{
+   public enum SqlAggregationType
+   {
+      Count,
+      Sum,
+      Max,
+      Min,
+      Avg
+   }
+}

@@ -1,0 +1,12 @@
+namespace EvneNo.Data.SqlBuilder
+{
+   public enum SqlComparisonOperator
+   {
+      Equals,
+      GreaterOrEqual,
+      In,
+      Between,
+      IsNotNull,
+      NotExists
+   }
+}

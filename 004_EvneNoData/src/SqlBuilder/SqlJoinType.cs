@@ -1,0 +1,9 @@
+namespace EvneNo.Data.SqlBuilder
+{
+   public enum SqlJoinType
+   {
+      Inner,
+      Left,
+      Right
+   }
+}

@@ -1,0 +1,8 @@
+namespace EvneNo.Data.SqlBuilder
+{
+   public enum SqlLogicalOperator
+   {
+      And,
+      Or
+   }
+}
