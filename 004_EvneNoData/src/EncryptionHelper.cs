@@ -6,14 +6,6 @@ using EvneNo.Unity;
 
 namespace EvneNo
 {
-    /// <summary>
-    /// Marks a string property whose value is stored encrypted (see EncryptableClassSettingValue).
-    /// </summary>
-    [AttributeUsage(AttributeTargets.Property)]
-    public sealed class EncryptAttribute : Attribute
-    {
-    }
-
     public static class EncryptionHelper
     {
         private const int KeySize = 2048;
