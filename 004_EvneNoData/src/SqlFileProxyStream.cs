@@ -1,13 +1,13 @@
 namespace EvneNo.Data
 {
-    using System.Data.SqlTypes;
+    using System.IO;
 
     /// <summary>Represents SQL file stream.</summary>
-    public sealed class SqlFileProxyStream : ProxyStream<SqlFileStream>
+    public sealed class SqlFileProxyStream : ProxyStream<Stream>
     {
         readonly IDb db;
 
-        internal SqlFileProxyStream(SqlFileStream stream, IDb db)
+        internal SqlFileProxyStream(Stream stream, IDb db)
         {
             // A null stream leaves Stream unset, and that is what Existing reports as false.
             if (stream != null)
