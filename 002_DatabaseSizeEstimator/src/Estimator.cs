@@ -291,7 +291,7 @@ namespace DatabaseSizeEstimator
                     // Each search adds its new locations, counts every current location as
                     // changed, and then removes the protected ones. For example, starting at 10
                     // with New = 2 and Protected = 5, the searches count 12, then 9, then 6, and
-                    // the running total goes 10 → 3 → 0.
+                    // the running total goes 10 → 7 → 4 → 1.
                     for (long idxSearch = 0; idxSearch < searchesPerMonth; idxSearch++)
                     {
                         locations += data.NewLocationsPerSearch;

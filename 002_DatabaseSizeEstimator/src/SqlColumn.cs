@@ -1,6 +1,8 @@
 namespace DatabaseSizeEstimator
 {
     using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
     using System.ComponentModel.DataAnnotations;
     using System.Data;
     using System.Diagnostics;
@@ -13,9 +15,10 @@ namespace DatabaseSizeEstimator
     /// from a user estimate.
     /// </summary>
     [DebuggerDisplay("{DisplayName} [{Type}] ({Size})")]
-    public class SqlColumn : SqlElement
+    public class SqlColumn : SqlElement, IDataErrorInfo
     {
         int variableSizeEstimate;
+        int size;
 
         public SqlColumn(SqlTable table, string name, SqlDbType type, bool isNullable = false, int? max = null)
             : base(name)
@@ -118,7 +121,7 @@ namespace DatabaseSizeEstimator
             {
                 // Xml is excluded separately so it is treated as variable-length and takes a user
                 // estimate.
-                return !SqlBuilder.SqlTypeDefinition.IsVariableLengthType(this.Type) && this.Type != SqlDbType.Xml;
+                return !EvneNo.Data.SqlBuilder.SqlTypeDefinition.IsVariableLengthType(this.Type) && this.Type != SqlDbType.Xml;
             }
         }
 
@@ -126,7 +129,18 @@ namespace DatabaseSizeEstimator
 
         public bool IsEncrypted { get; set; }
 
-        public int Size { get; private set; }
+        public int Size
+        {
+            get
+            {
+                return this.size;
+            }
+
+            private set
+            {
+                this.ChangeProperty("Size", ref this.size, value);
+            }
+        }
 
         /// <summary>
         /// The estimate is checked against Max by MaxLengthValidatorAttribute; a value over Max is
@@ -193,5 +207,20 @@ namespace DatabaseSizeEstimator
                 this.Size = this.VariableSizeEstimate;
             }
         }    
+
+        string IDataErrorInfo.Error => null;
+
+        /// <summary>
+        /// Lets the view show what the validation attributes (MaxLengthValidator) report.
+        /// </summary>
+        string IDataErrorInfo.this[string columnName]
+        {
+            get
+            {
+                var results = new List<ValidationResult>();
+                Validator.TryValidateProperty(this.GetType().GetProperty(columnName).GetValue(this), new ValidationContext(this) { MemberName = columnName }, results);
+                return results.Count == 0 ? null : results[0].ErrorMessage;
+            }
+        }
     }
 }

@@ -33,11 +33,10 @@ namespace DatabaseSizeEstimator
 
             set
             {
-                // Setting Rows recalculates Size only when the value changes.
-                if (ChangeProperty("Rows", ref rows, value))
-                {
-                    CalculateSize();
-                }
+                // Setting Rows always recalculates Size, since column sizes may have changed even
+                // when the count has not.
+                ChangeProperty("Rows", ref rows, value);
+                CalculateSize();
             }
         }
 

@@ -35,8 +35,8 @@ namespace DatabaseSizeEstimator
                 Rows[t.Name] = t.Rows;
             }
 
-            // Column sizes are keyed by column name alone, so columns with the same name in
-            // different tables share one stored value.
+            // Column sizes are keyed by the full column name, schema and table included
+            // ("[dbo].[T].[C]").
             foreach (var c in tables.SelectMany(t => t.Columns).Where(c => !c.IsFixedLength))
             {
                 if (c.VariableSizeEstimate > 0)
