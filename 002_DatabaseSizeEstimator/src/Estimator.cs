@@ -14,7 +14,8 @@ using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Unity;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Telerik.Windows.Data;
 
 namespace DatabaseSizeEstimator
