@@ -14,7 +14,8 @@ using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using EvneNo.Unity;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
 using Telerik.Windows.Data;
 
 namespace DatabaseSizeEstimator
@@ -291,7 +292,7 @@ namespace DatabaseSizeEstimator
                     // Each search adds its new locations, counts every current location as
                     // changed, and then removes the protected ones. For example, starting at 10
                     // with New = 2 and Protected = 5, the searches count 12, then 9, then 6, and
-                    // the running total goes 10 → 3 → 0.
+                    // the running total goes 10 → 7 → 4 → 1.
                     for (long idxSearch = 0; idxSearch < searchesPerMonth; idxSearch++)
                     {
                         locations += data.NewLocationsPerSearch;
