@@ -18,7 +18,6 @@ namespace EvneNo.Ldap
     using System.Web;
     using EvneNo.Config;
     using EvneNo.Globalization;
-    using EvneNo.Logging;
     using EvneNo.Security;
 
     /// <summary>
@@ -427,7 +426,7 @@ namespace EvneNo.Ldap
                                                      { "msDS-User-Account-Control-Computed", null },
                                                      { "lockoutTime", null },
                                                      {
-                                                         this.DirectoryInfo.DirectoryType == DirectoryType.ActiveDirectory
+                                                         this.DirectoryInfo.DirectoryType == DirectoryType.AD
                                                              ? "userAccountControl"
                                                              : "msDS-UserAccountDisabled",
                                                          null
@@ -617,7 +616,7 @@ namespace EvneNo.Ldap
                 // skips the uniqueness and existence checks that the e-mail mapping gets.
                 if (valueName.EqualsOrdinal("attributeMapUsername"))
                 {
-                    if (this.DirectoryInfo.DirectoryType != DirectoryType.ActiveDirectory)
+                    if (this.DirectoryInfo.DirectoryType != DirectoryType.AD)
                     {
                         if (!attributeName.EqualsOrdinalIgnoreCase("userPrincipalName"))
                         {
@@ -777,7 +776,7 @@ namespace EvneNo.Ldap
                 // UPN. The domain-qualified sAMAccountName is used instead, as
                 // "<DomainName>\<sAMAccountName>". If no sAMAccountName was read, the name is used
                 // as is.
-                if (this.DirectoryInfo.DirectoryType == DirectoryType.ActiveDirectory && this.userNameIsUpn)
+                if (this.DirectoryInfo.DirectoryType == DirectoryType.AD && this.userNameIsUpn)
                 {
                     if (user.Name.IsNullOrEmpty() || user.Name.IndexOf('@') == -1)
                     {

@@ -151,7 +151,7 @@ namespace EvneNo.Ldap
       ForestInfo forest = this.Find(serverAndPath.Name);
       string path = serverAndPath.Value;
       // An empty path counts as relative, so no server part is extracted from it.
-      isPathAbsolute = !StringUtility.IsNullOrEmpty(path) && LdapHelper.GetPathRootType(path) != ADRootType.Relative;
+      isPathAbsolute = !StringUtility.IsNullOrEmpty(path) && LdapHelper.GetPathRootType(path) != LdapPathRootType.None;
       if (forest != null)
       {
         return forest;

@@ -1,4 +1,5 @@
 using System;
+using EvneNo.Security;
 
 namespace EvneNo.Ldap
 {

@@ -8,9 +8,7 @@ namespace EvneNo.Ldap
 	using System.DirectoryServices;
 	using System.Linq;
 	using Config;
-	using Generic;
 	using Security;
-	using Threading.Managed;
 
 	/// <summary>
 	/// Helper for working with AD.
@@ -650,9 +648,9 @@ namespace EvneNo.Ldap
 				throw new ArgumentException("path cannot be null or empty.", "path");
 			// The comparison is ordinal and case-sensitive, so a lower-case "ldap" prefix gives
 			// None; NormalizePath upper-cases the prefix.
-			if (path.StartsWith(GCPrefix, StringComparison.Ordinal))
+			if (path.StartsWith(GCPrefix + ":", StringComparison.Ordinal))
 				return LdapPathRootType.GC;
-			if (path.StartsWith(LdapPrefix, StringComparison.Ordinal))
+			if (path.StartsWith(LdapPrefix + ":", StringComparison.Ordinal))
 				return LdapPathRootType.Ldap;
 			return LdapPathRootType.None;
 		}
@@ -681,8 +679,7 @@ namespace EvneNo.Ldap
 				int? step = null;
 				int start = 0;
 				bool finised = false;
-				// This is the key for an unranged request and also the one under which the final
-				// page is returned.
+				// This is the key of the first request.
 				var memberKey = String.Format("{0};range=0-*", "member");
 				while (processor.IsStop == false)
 				{
@@ -706,18 +703,12 @@ namespace EvneNo.Ldap
 						throw;
 					}
 
-					// If the requested range key is absent, the server used another key for the
-					// last page, such as "member;range=1500-*", so the "0-*" key is read and the
-					// loop ends.
-					if (result.Properties.Contains(memberPropKey) == false)
-					{
-						memberPropKey = memberKey;
-						finised = true;
-					}
-					else if (memberPropKey == memberKey)
-					{
-						finised = true;
-					}
+					// The values come under the range the server returned, and the last page
+					// ends in "-*", such as "member;range=1500-*".
+					memberPropKey = result.Properties.PropertyNames.Cast<string>().FirstOrDefault(k => k.StartsWith("member;range=", StringComparison.OrdinalIgnoreCase));
+					if (memberPropKey == null)
+						break;
+					finised = memberPropKey.EndsWith("-*", StringComparison.Ordinal);
 
 					var members = result.Properties[memberPropKey];
 					if (members == null)
@@ -819,7 +810,7 @@ namespace EvneNo.Ldap
 							// this is a group and should be recursively processed
 							addIdForResult(ListMemberResultType.Group);
 						}
-						else if (processUsers && objectClassProperty.Contains("user"))
+						else if (processUsers && objectClassProperty.Contains("user") && !objectClassProperty.Contains("computer"))
 						{
 							// A member handled by the callback is not also returned, so the two
 							// never duplicate each other.

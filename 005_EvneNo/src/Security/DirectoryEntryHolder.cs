@@ -2,6 +2,7 @@ namespace EvneNo.Security
 {
 	using System;
 	using System.DirectoryServices;
+	using EvneNo.Ldap;
 
 	/// <summary>
 	/// Holds a <see cref="DirectoryEntry"/> and keeps the impersonation context for the lifetime of this instance.

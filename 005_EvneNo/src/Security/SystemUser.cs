@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.Hosting;
 using EvneNo.Config;
 using EvneNo.Ldap;
-using EvneNo.Patterns;
 
 namespace EvneNo.Security
 {

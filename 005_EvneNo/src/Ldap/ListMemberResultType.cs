@@ -1,0 +1,9 @@
+namespace EvneNo.Ldap
+{
+  public enum ListMemberResultType
+  {
+    User,
+    Computer,
+    Group
+  }
+}
