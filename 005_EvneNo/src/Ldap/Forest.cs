@@ -20,7 +20,7 @@ namespace EvneNo.Ldap
     private bool active = true;
     private string userName;
     private string password;
-    private ActiveDirectoryConnectionProtection connectionProtection = ActiveDirectoryConnectionProtection.None;
+    private ActiveDirectoryConnectionProtection connectionProtection;
     private string containerDN;
     private string usersPaths;
     private string userNameAttr = LdapHelper.UserPrincipalName;
