@@ -8,9 +8,7 @@ namespace EvneNo.Ldap
 	using System.DirectoryServices;
 	using System.Linq;
 	using Config;
-	using Generic;
 	using Security;
-	using Threading.Managed;
 
 	/// <summary>
 	/// Helper for working with AD.
@@ -650,9 +648,9 @@ namespace EvneNo.Ldap
 				throw new ArgumentException("path cannot be null or empty.", "path");
 			// The comparison is ordinal and case-sensitive, so a lower-case "ldap" prefix gives
 			// None; NormalizePath upper-cases the prefix.
-			if (path.StartsWith(GCPrefix, StringComparison.Ordinal))
+			if (path.StartsWith(GCPrefix + ":", StringComparison.Ordinal))
 				return LdapPathRootType.GC;
-			if (path.StartsWith(LdapPrefix, StringComparison.Ordinal))
+			if (path.StartsWith(LdapPrefix + ":", StringComparison.Ordinal))
 				return LdapPathRootType.Ldap;
 			return LdapPathRootType.None;
 		}
