@@ -24,17 +24,18 @@ namespace EvneNo {
                 return;
             }
             try {
-                crcTable = new uint[256];
+                var table = new uint[256];
                 for(uint i = 0; i <= 0xff; i++) {
                     // Reflecting the input and the result builds the table for the right-shifting,
                     // LSB-first loop in HashCore.
-                    crcTable[i] = Reflect(i, (char)8) << 24;
+                    table[i] = Reflect(i, (char)8) << 24;
                     for(uint j = 0; j < 8; j++) {
-                        crcTable[i] = (crcTable[i] << 1) ^
-                                      ((crcTable[i] & 0x80000000) != 0 ? 0x1EDC6F41u : 0);
+                        table[i] = (table[i] << 1) ^
+                                   ((table[i] & 0x80000000) != 0 ? 0x1EDC6F41u : 0);
                     }
-                    crcTable[i] = Reflect(crcTable[i], (char)32);
+                    table[i] = Reflect(table[i], (char)32);
                 }
+                crcTable = table;
             } catch {
                 crcTable = null;
             }

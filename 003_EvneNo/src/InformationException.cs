@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace EvneNo {
     /// <summary>
@@ -7,5 +8,6 @@ namespace EvneNo {
     [Serializable]
     public class InformationException: Exception {
         public InformationException(string message): base(message) {}
+        protected InformationException(SerializationInfo info, StreamingContext context): base(info, context) {}
     }
 }

@@ -49,7 +49,8 @@ namespace EvneNo
                 throw new ArgumentNullException("provider");
             }
 
-            return provider.GetCustomAttributes(typeof(T), inherit).Cast<T>().ToList();
+            var attributes = provider is MemberInfo member ? Attribute.GetCustomAttributes(member, typeof(T), inherit) : provider.GetCustomAttributes(typeof(T), inherit);
+            return attributes.Cast<T>().ToList();
         }
 
         /// <summary>

@@ -32,9 +32,6 @@ namespace EvneNo
             Interlocked.Exchange(ref value, 0);
         }
 
-        /// <summary>
-        /// Reads through an exchange that writes the current value back, so the flag is unchanged.
-        /// </summary>
-        public bool IsSet => Interlocked.Exchange(ref value, value) == 1;
+        public bool IsSet => Interlocked.CompareExchange(ref value, 0, 0) == 1;
     }
 }

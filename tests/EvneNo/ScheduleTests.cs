@@ -88,6 +88,8 @@ namespace EvneNo.Tests {
             month.Months = new List<Month> { Month.March, Month.January };
             Assert.Equal("on 1 - 3, 5, 6, Last Day of January, March", month.ToString());
             Assert.Equal(new DateTime(2025, 1, 1), month.GetNextRun(D(8, 10, 7), D(6, 1)));
+            month = new ScheduleByMonth { DaysOfMonth = new List<int> { 29 }, Months = new List<Month> { Month.February } };
+            Assert.Equal(new DateTime(2028, 2, 29), month.GetNextRun(D(3, 1), D(3, 1)));
         }
 
         [Fact]
@@ -100,6 +102,7 @@ namespace EvneNo.Tests {
             Assert.False(s.IsActive(D(6, 5, 18)));
             Assert.False(s.IsActive(D(7, 1, 12)));
             Assert.Equal(D(6, 6, 9), s.GetNextRunTime(D(6, 5, 18)));
+            Assert.Null(s.GetNextRunTime(D(6, 30, 18)));
             InCulture("en-US", () => Assert.Equal("6/1/2024 9:00 AM - 6/30/2024 5:00 PM", s.BoundariesToString()));
         }
 

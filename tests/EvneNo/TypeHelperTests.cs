@@ -28,6 +28,7 @@ namespace EvneNo.Tests {
             var property = typeof(Derived).GetProperty("Count");
             Assert.NotNull(TypeHelper.GetCustomAttribute<DebugLogAttribute>(property));
             Assert.Null(TypeHelper.GetCustomAttribute<DebugLogAttribute>(property, false));
+            Assert.Single(TypeHelper.GetCustomAttributes<DebugLogAttribute>(property));
             Assert.Empty(TypeHelper.GetCustomAttributes<DebugLogAttribute>(typeof(Base).GetProperty("Text")));
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using EvneNo.Config;
 using EvneNo.Ldap;
 using EvneNo.Security;
+using EvneNo.Serialization;
 using EvneNo.Unity;
 using Unity;
 using Xunit;
@@ -40,6 +41,13 @@ namespace EvneNo.Tests {
             user.Name = "jsmith";
             Assert.True(user.IsAdmin);
             Assert.False(new SystemUser(Guid.NewGuid(), "jsmith", false).IsAdmin);
+        }
+
+        [Fact]
+        public void DataContractWritesOnlyTheDataMembers() {
+            var xml = new XmlDataContractSerializer<SystemUser>().Write(new SystemUser { IsAdmin = true, ManagerId = Guid.Empty });
+            Assert.Contains("<IsAdmin>true</IsAdmin>", xml);
+            Assert.DoesNotContain("ManagerId", xml);
         }
 
         [Theory]

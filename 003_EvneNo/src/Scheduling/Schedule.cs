@@ -202,7 +202,7 @@ namespace EvneNo.Scheduling
         /// <summary>
         /// Repetition timing is not predicted here, so any schedule with a Repetition throws
         /// NotSupportedException. Null means no further run: disabled, no schedule type, a finished
-        /// run-once, or no match from the schedule.
+        /// run-once, no match from the schedule, or a match past the end boundary's date.
         /// </summary>
         public DateTime? GetNextRunTime(DateTime now)
         {
@@ -254,7 +254,7 @@ namespace EvneNo.Scheduling
             }
 
             DateTime? nextRun = CurrentSchedule.GetNextRun(first.Value, baseDateTime);
-            if (!nextRun.HasValue) { return null; }
+            if (!nextRun.HasValue || (end.HasValue && nextRun.Value.Date > end.Value.Date)) { return null; }
 
             var nextRunValue = nextRun.Value;
             if (nextRunValue == first.Value) { return nextRun; }

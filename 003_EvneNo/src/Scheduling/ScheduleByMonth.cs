@@ -40,7 +40,8 @@ namespace EvneNo.Scheduling
 
         /// <summary>
         /// Moves firstDay into an allowed month, then to the next matching day in it. If the
-        /// current month has none, only the following allowed month is tried before returning null.
+        /// current month has none, the following allowed months are tried, up to 48 of them (at
+        /// least four years, so a 29 February is reached), before returning null.
         /// </summary>
         public DateTime? GetNextRun(DateTime firstDay, DateTime startRun)
         {
@@ -64,13 +65,13 @@ namespace EvneNo.Scheduling
             if (DayOfWeekSpecified)
             {
                 int? nextDay = DayOfWeek.GetNextDayInMonth(firstDay);
-                if (nextDay == null)
+                for (int i = 0; nextDay == null && i < 48; i++)
                 {
                     switchToAnotherMonth();
                     UpdateWithMonths(ref firstDay);
                     nextDay = DayOfWeek.GetNextDayInMonth(firstDay);
-                    if (nextDay == null) { return null; }
                 }
+                if (nextDay == null) { return null; }
                 setDay(nextDay.Value);
                 return firstDay;
             }
@@ -78,13 +79,13 @@ namespace EvneNo.Scheduling
             if (!DaysOfMonthSpecified) { return firstDay; }
 
             var day = GetNextDayInMonth(firstDay);
-            if (day == null)
+            for (int i = 0; day == null && i < 48; i++)
             {
                 switchToAnotherMonth();
                 UpdateWithMonths(ref firstDay);
                 day = GetNextDayInMonth(firstDay);
-                if (day == null) { return null; }
             }
+            if (day == null) { return null; }
             setDay(day.Value);
             return firstDay;
         }

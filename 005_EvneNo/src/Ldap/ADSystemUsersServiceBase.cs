@@ -1056,12 +1056,13 @@ namespace EvneNo.Ldap
 
                                     // The group check comes first, so an object whose classes
                                     // include both "group" and "user" is expanded as a group.
-                                    // Objects with neither class are dropped.
+                                    // Computers, whose classes include "user", and objects with
+                                    // neither class are dropped.
                                     if (values.Contains("group"))
                                     {
                                         ret.Add(new Pair<string, bool>(path, false));
                                     }
-                                    else if (values.Contains("user"))
+                                    else if (values.Contains("user") && !values.Contains("computer"))
                                     {
                                         ret.Add(new Pair<string, bool>(path, true));
                                     }

@@ -679,8 +679,7 @@ namespace EvneNo.Ldap
 				int? step = null;
 				int start = 0;
 				bool finised = false;
-				// This is the key for an unranged request and also the one under which the final
-				// page is returned.
+				// This is the key of the first request, and the one read when no range key is returned.
 				var memberKey = String.Format("{0};range=0-*", "member");
 				while (processor.IsStop == false)
 				{
@@ -704,18 +703,10 @@ namespace EvneNo.Ldap
 						throw;
 					}
 
-					// If the requested range key is absent, the server used another key for the
-					// last page, such as "member;range=1500-*", so the "0-*" key is read and the
-					// loop ends.
-					if (result.Properties.Contains(memberPropKey) == false)
-					{
-						memberPropKey = memberKey;
-						finised = true;
-					}
-					else if (memberPropKey == memberKey)
-					{
-						finised = true;
-					}
+					// The values are read under the range key the server returned, such as
+					// "member;range=1500-2999"; the last page's key ends in "-*", which ends the loop.
+					memberPropKey = result.Properties.PropertyNames.Cast<string>().FirstOrDefault(k => k.StartsWith("member;range=", StringComparison.OrdinalIgnoreCase)) ?? memberKey;
+					finised = memberPropKey.EndsWith("-*", StringComparison.Ordinal);
 
 					var members = result.Properties[memberPropKey];
 					if (members == null)
@@ -817,7 +808,7 @@ namespace EvneNo.Ldap
 							// this is a group and should be recursively processed
 							addIdForResult(ListMemberResultType.Group);
 						}
-						else if (processUsers && objectClassProperty.Contains("user"))
+						else if (processUsers && objectClassProperty.Contains("user") && !objectClassProperty.Contains("computer"))
 						{
 							// A member handled by the callback is not also returned, so the two
 							// never duplicate each other.

@@ -12,6 +12,7 @@ using EvneNo.Ldap;
 namespace EvneNo.Security
 {
     /// <summary>SystemUser</summary>
+    [DataContract(Namespace = "http://www.scanserver.example")]
     [GenerateTypeScript("SecurityClassesAuto", "~\\Core")]
     public class SystemUser
     {
