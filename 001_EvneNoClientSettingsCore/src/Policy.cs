@@ -378,9 +378,9 @@ namespace EvneNo.ClientSettings.Core
                             // mask of 5 keeps the options whose values have bit 1 or bit 4 set.
                             if (ulong.TryParse(policySetting.Values.First(), out mask) && mask != 0)
                             {
-                                // Every option value must parse as an unsigned integer, or this
-                                // throws.
-                                policySetting.Values = defSetting.Options.Where(o => ((ulong.Parse(o.Value)) & mask) != 0).Select(o => o.Value).ToList();
+                                // Option values are decimal or hex ("0x10"), read as the template
+                                // generator reads them.
+                                policySetting.Values = defSetting.Options.Where(o => ((o.Value.StartsWith("0x") ? Convert.ToUInt64(o.Value, 16) : ulong.Parse(o.Value)) & mask) != 0).Select(o => o.Value).ToList();
                             }
                         }
 

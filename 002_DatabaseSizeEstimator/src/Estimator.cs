@@ -487,11 +487,13 @@ SubsequentSearches AS
 ),
 Data AS
 (
-	-- select those locations that have a new history entry in subsequent searches (meaning they were just added)
-	SELECT {DbSchema.MatchDataHistory.SearchId} AS SearchId, {DbSchema.Matches.MatchLocationId} AS MatchLocationId, ROW_NUMBER() OVER (PARTITION BY {DbSchema.MatchDataHistory.MatchId} ORDER BY {DbSchema.MatchDataHistory.Timestamp} ASC) RowNumber FROM {DbSchema.MatchDataHistory} 
+	-- number each match's whole history first, then keep its entries in subsequent searches (number 1 there means it was just added)
+	SELECT History.SearchId, History.MatchLocationId, History.RowNumber FROM (
+	SELECT {DbSchema.MatchDataHistory.SearchId} AS SearchId, {DbSchema.Matches.MatchLocationId} AS MatchLocationId, {DbSchema.MatchLocations.EndpointId} AS EndpointId, ROW_NUMBER() OVER (PARTITION BY {DbSchema.MatchDataHistory.MatchId} ORDER BY {DbSchema.MatchDataHistory.Timestamp} ASC) RowNumber FROM {DbSchema.MatchDataHistory} 
 		INNER JOIN {DbSchema.Matches} ON {DbSchema.MatchDataHistory.MatchId} = {DbSchema.Matches.Id} AND {DbSchema.MatchDataHistory.IsDefault} = 1 
 		INNER JOIN {DbSchema.MatchLocations} ON {DbSchema.MatchLocations.Id} = {DbSchema.Matches.MatchLocationId}
-		INNER JOIN SubsequentSearches ON SubsequentSearches.Id = SearchId AND SubsequentSearches.EndpointId = {DbSchema.MatchLocations.EndpointId}
+	) History
+		INNER JOIN SubsequentSearches ON SubsequentSearches.Id = History.SearchId AND SubsequentSearches.EndpointId = History.EndpointId
 ),
 Counts AS
 (

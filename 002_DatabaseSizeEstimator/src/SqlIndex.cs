@@ -117,9 +117,8 @@ namespace DatabaseSizeEstimator
 
             // Only a non-unique index carries the row locator in its non-leaf rows.
             var colsRowsPerPage = CalculateRowSizeAndRowsPerPage(Columns, Unique ? null : primaryLeafSizesData(), 7).Second;
-            // The leaf level always carries the locator; a unique index starts from it, a
-            // non-unique one from zero extras since the locator is already in the key sizing.
-            var data = Unique ? primaryLeafSizesData() : new CalculationData(0, 0, 0);
+            // The leaf level always carries the locator, so both kinds of index start from it.
+            var data = primaryLeafSizesData();
             updateData(data, IncludedColumns);
             var leafSizes = CalculateRowSizeAndRowsPerPage(Columns, data, 7);
             return CalculateSizes(leafSizes, colsRowsPerPage);

@@ -10,7 +10,7 @@ namespace EvneNo.Tests {
         private const string DefinitionsXml = @"<SettingDefinitions Version=""1"">
   <Category Name=""Search"">
     <Setting Name=""Types"" Type=""Integer"" Multi=""true"" AdminGuide=""true"">
-      <Option Value=""1"" Name=""Files"" Default=""true"" /><Option Value=""2"" Name=""Mail, local"" /><Option Value=""4"" Name=""Databases"" Default=""true"" />
+      <Option Value=""1"" Name=""Files"" Default=""true"" /><Option Value=""0x2"" Name=""Mail, local"" /><Option Value=""4"" Name=""Databases"" Default=""true"" />
     </Setting>
     <Category Name=""Advanced"">
       <Setting Name=""Enabled"" Type=""Bit"" AdminGuide=""true"" />
@@ -65,7 +65,7 @@ MACHINE\Software\EvneNo\Client\Search\Advanced\Level,4,%Search-Advanced-Level%,3
         public void ParsesAndSerializesPolicy() {
             var xml = @"<Policy Schema=""1.0""><Container Type=""System""><Category Name=""General""><Category Name=""Sub"">
                 <Setting Name=""Font"" Type=""String"" Restart=""true""><Platforms><SettingPlatform Platform=""Win"" /></Platforms><Value>Arial</Value><Value>Sans</Value></Setting>
-                </Category></Category></Container><Task /><Attachment Type=""Databases"" Version=""7""><Content>x</Content></Attachment></Policy>";
+                </Category></Category></Container><Task Id=""t""><Run>s</Run></Task><Attachment Type=""Databases"" Version=""7""><Content>x</Content></Attachment></Policy>";
             var policy = Policy.FromXmlString(xml);
             var setting = policy.FindCategory(new[] { "General", "Sub" }).Settings.Single();
             Assert.Equal(new[] { "General", "Sub", "Font" }, setting.Path);
@@ -74,7 +74,8 @@ MACHINE\Software\EvneNo\Client\Search\Advanced\Level,4,%Search-Advanced-Level%,3
 
             var again = Policy.FromXmlString(policy.Serialize());
             Assert.Equal(setting, again.FirstContainer.AllSettings().Single());
-            Assert.Single(again.Tasks);
+            Assert.Equal("t", again.Tasks.Single().Attributes.Single().Value);
+            Assert.Equal("<Run>s</Run>", again.Tasks.Single().Elements.Single().OuterXml);
             Assert.Equal("x", again.Attachments.Single().Content);
             again.FlattenAttachments();
             Assert.Null(again.Attachments.Single().Content);
@@ -124,7 +125,7 @@ MACHINE\Software\EvneNo\Client\Search\Advanced\Level,4,%Search-Advanced-Level%,3
             Assert.Empty(defaults.FirstContainer.Categories);
             Assert.Null(policy.FindCategory(new[] { "Display" }));
             var types = policy.FindCategory(new[] { "Search" }).Settings.Single();
-            Assert.Equal(new[] { "2", "4" }, types.Values);
+            Assert.Equal(new[] { "0x2", "4" }, types.Values);
             Assert.Equal(SettingType.Integer, types.SettingType);
             Assert.Equal(new[] { "Level", "Enabled" }, policy.FindCategory(new[] { "Search", "Advanced" }).Settings.Select(s => s.Name));
         }

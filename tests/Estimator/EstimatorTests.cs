@@ -40,6 +40,9 @@ namespace EvneNo.Tests
             var unique = Table(estimator, "MatchLocations").Indexes.Single(i => !i.Clustered);
             Assert.True(unique.Unique);
             Assert.Equal(2, unique.Columns.Count);
+            var matches = Table(estimator, "Matches");
+            matches.Rows = 2640;
+            Assert.Equal(90112, matches.Indexes.Single(i => !i.Clustered && !i.Unique).CalculateSize());
             Assert.True(Table(estimator, "TagsEndpoints").IsHeap);
         }
 

@@ -40,11 +40,11 @@ namespace EvneNo.Tests
             sql += @"INSERT INTO Endpoints(Id, RegisteredId) VALUES (1, 'a'), (2, 'b'), (3, 'c'), (4, 'd'), (5, NULL);
 INSERT INTO MatchLocations(Id, EndpointId) VALUES (1, 1), (2, 1), (3, 2), (4, 2), (5, 2), (6, 2);
 INSERT INTO Matches(Id, MatchLocationId, Match) VALUES (1, 1, x'01020304'), (2, 1, x'01020304'), (3, 1, x'01020304'), (7, 1, x'01020304'), (8, 1, x'01020304'), (9, 1, x'01020304'),
- (4, 2, x'0102030405060708090A0B0C0D0E0F10'), (5, 3, x'01020304'), (6, 3, x'01020304'), (10, 3, x'01020304'), (11, 3, x'01020304'), (12, 3, x'01020304');
+ (4, 2, x'0102030405060708090A0B0C0D0E0F10'), (5, 3, x'01020304'), (6, 4, x'01020304'), (10, 3, x'01020304'), (11, 3, x'01020304'), (12, 3, x'01020304');
 INSERT INTO SearchDetails(Id, SearchStart) VALUES (1, '2026-01-05'), (2, '2026-01-20'), (3, '2026-02-03'), (4, '2026-01-10'), (5, '2026-01-12'), (6, '2026-01-15');
 INSERT INTO SearchHistory(Id, SearchId, EndpointId) VALUES (1, 1, 1), (2, 2, 1), (3, 3, 1), (4, 4, 2), (5, 5, 2), (6, 6, 2);
 INSERT INTO MatchDataHistory(Id, SearchId, MatchId, Timestamp, IsDefault, ActionType) VALUES (1, 1, 1, '2026-01-05', 1, 0), (2, 2, 4, '2026-01-20', 1, 0), (3, 5, 5, '2026-01-12', 1, 0),
- (4, 3, 1, '2026-02-03', 1, 2), (5, 3, 4, '2026-02-03', 1, 1), (6, 6, 5, '2026-01-15', 1, 3), (7, 6, 2, '2026-01-15', 1, 5), (8, 3, 5, '2026-02-03', 1, 2), (9, 6, 4, '2026-01-15', 1, 1);
+ (4, 3, 1, '2026-02-03', 1, 2), (5, 3, 4, '2026-02-03', 1, 1), (6, 6, 5, '2026-01-15', 1, 3), (7, 6, 2, '2026-01-15', 1, 5), (8, 3, 5, '2026-02-03', 1, 2), (9, 6, 4, '2026-01-15', 1, 1), (10, 5, 6, '2026-01-12', 1, 0);
 INSERT INTO LogData(Id) SELECT a.Id * 10 + b.Id FROM SearchDetails a, SearchDetails b WHERE b.Id <= 5;";
             using (var connection = new SQLiteConnection($"Data Source={file}"))
             using (var command = new SQLiteCommand(sql, connection))
@@ -80,8 +80,8 @@ INSERT INTO LogData(Id) SELECT a.Id * 10 + b.Id FROM SearchDetails a, SearchDeta
             Assert.Contains("[dbo].[Users].[Name]", ex.Message);
             Assert.DoesNotContain("[dbo].[Matches]", ex.Message);
             Assert.Equal(5, match.VariableSizeEstimate);
-            Assert.Equal(new long[] { 5, 6, 12, 6, 9, 30 }, new[] { "Endpoints", "MatchLocations", "Matches", "SearchDetails", "MatchDataHistory", "LogData" }.Select(n => estimator.Tables.Single(t => t.DisplayName == n).Rows));
-            Assert.Equal(new[] { 4, 3, 4, 5, 2, 1, 3, 7 }, new[] { data.Endpoints, data.LocationsPerEndpoint, data.MatchesPerLocation, data.LogLinesPerSearch, data.Searches, data.NewLocationsPerSearch, data.ProtectedLocationsPerSearch, data.Months });
+            Assert.Equal(new long[] { 5, 6, 12, 6, 10, 30 }, new[] { "Endpoints", "MatchLocations", "Matches", "SearchDetails", "MatchDataHistory", "LogData" }.Select(n => estimator.Tables.Single(t => t.DisplayName == n).Rows));
+            Assert.Equal(new[] { 4, 3, 3, 5, 2, 2, 3, 7 }, new[] { data.Endpoints, data.LocationsPerEndpoint, data.MatchesPerLocation, data.LogLinesPerSearch, data.Searches, data.NewLocationsPerSearch, data.ProtectedLocationsPerSearch, data.Months });
         }
 
         [Fact]
