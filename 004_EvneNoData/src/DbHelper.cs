@@ -613,8 +613,8 @@ namespace EvneNo.Data
             if (value != null)
                 return (int)value;
 
-            // if inner query has a group, we need to add such query as query expression and wrap it into outer count query
-            if (sql.AutoGroup)
+            // if inner query has a group or is distinct, we need to add such query as query expression and wrap it into outer count query
+            if (sql.AutoGroup || sql.GroupBy.Count > 0 || sql.Having.Count > 0 || sql.Distinct)
             {
                 // The grouped query is mutated into a CTE named "Data", so the caller's SqlSelect
                 // is changed after this call.

@@ -63,8 +63,9 @@ namespace EvneNo.Data
                         if (db.Transaction == null || db.Transaction.Connection != null)
                         {
                             // Skipped while an exception is propagating, so draining cannot throw
-                            // over the original error.
-                            if (!TypeHelper.IsInException())
+                            // over the original error, and for a cancelled reader, whose
+                            // NextResult throws.
+                            if (!TypeHelper.IsInException() && !IsCanceled)
                             {
                                 // Each NextResult call advances past one remaining result set
                                 // until none are left, before the base class disposes the reader.

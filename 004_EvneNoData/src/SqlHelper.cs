@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -176,7 +177,7 @@ namespace EvneNo.Data
             if (value is Guid)
                return String.Format(UnicodeStringFormat, value.ToString());
 
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
          }
 
          // Dates use the yyyyMMdd HH:mm:ss.fff form, which SQL Server reads the same way under any
@@ -185,12 +186,12 @@ namespace EvneNo.Data
             value = GetDateFullString((DateTime)value);
 
          string format = ((mode == ValueMode.UnicodeString) ? UnicodeStringFormat : QuotesStringFormat);
-         return String.Format(format, StringProcessors.EscapeForSql(value.ToString()));
+         return String.Format(format, StringProcessors.EscapeForSql(Convert.ToString(value, CultureInfo.InvariantCulture)));
       }
 
       public static string GetDateString(DateTime date)
       {
-         return date.ToString("yyyyMMdd");
+         return date.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
       }
 
       /// <summary>
@@ -199,7 +200,7 @@ namespace EvneNo.Data
       public static string GetDateFullString(DateTime date)
       {
          // E.g. 5 March 2021 14:07:09.123 gives 20210305 14:07:09.123.
-         return date.ToString("yyyyMMdd HH:mm:ss.fff");
+         return date.ToString("yyyyMMdd HH:mm:ss.fff", CultureInfo.InvariantCulture);
       }
 
       public static ISqlDataTable ToTable<TId>(IEnumerable<TId> values, bool ignoreEmpty = false)

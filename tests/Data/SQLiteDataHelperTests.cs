@@ -15,8 +15,8 @@ namespace EvneNo.Tests.Data {
             File.Delete(path);
         }
 
-        ISQLiteDb CreateTable() {
-            var db = SQLiteDataHelper.Create(path, null, false);
+        ISQLiteDb CreateTable(string key = null) {
+            var db = SQLiteDataHelper.Create(path, key, false);
             db.ExecuteNonQuery(new SqlSimpleClause("CREATE TABLE T (Id INTEGER PRIMARY KEY, Name TEXT, Amount REAL, Created TEXT, G1 TEXT, G2 BLOB)"));
             return db;
         }
@@ -93,6 +93,15 @@ namespace EvneNo.Tests.Data {
                 Assert.Throws<SQLiteException>(() => db.ExecuteNonQuery(new SqlSimpleClause("INSERT INTO T (Name) VALUES ('x')")));
             }
             Assert.Throws<FileNotFoundException>(() => SQLiteDataHelper.Create(path + ".missing", null, false, mustExist: true));
+        }
+
+        [Fact]
+        public void KeyedDatabaseOpensOnlyWithItsKey() {
+            CreateTable("k3y").Dispose();
+            using (var db = SQLiteDataHelper.Create(path, "k3y", false))
+                Assert.Equal(0, Count(db));
+            using (var db = SQLiteDataHelper.Create(path, null, false))
+                Assert.Contains("not a database", Assert.Throws<SQLiteException>(() => Count(db)).Message);
         }
     }
 }

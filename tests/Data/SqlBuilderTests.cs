@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using EvneNo.Data;
 using EvneNo.Data.SqlBuilder;
 using Microsoft.SqlServer.Server;
@@ -55,6 +56,7 @@ namespace EvneNo.Tests.Data {
             s.GroupBy.Add(U.Name);
             s.Having.Add(new SqlCondition("SUM(Amount)", SqlComparisonOperator.GreaterOrEqual, ValueMode.Raw, 10));
             s.Order.Add(new FieldOrder("UserName", true));
+            s.ForXml = true;
             Sql("SELECT DISTINCT TOP (5) [Users].[Name] AS [UserName],SUM(DISTINCT Amount) AS [Total]\n" +
                 "FROM [Users] AS u\n" +
                 "INNER JOIN [Orders] ON [Orders].[UserId] = [Users].[Id] \n" +
@@ -65,7 +67,7 @@ namespace EvneNo.Tests.Data {
                 " AND Age BETWEEN 18 AND 65 AND Deleted IS NOT NULL AND Flags & 4 = 0 AND (A >= 1 OR B = 'x')\n" +
                 "GROUP BY [Users].[Name]\n" +
                 "HAVING SUM(Amount) >= 10\n" +
-                "ORDER BY UserName DESC", s);
+                "ORDER BY UserName DESC\nFOR XML RAW, TYPE\n", s);
         }
 
         [Fact]
@@ -139,8 +141,16 @@ namespace EvneNo.Tests.Data {
             insert.AddField("Data", new byte[] { 1, 255 });
             insert.AddField("Created", ValueMode.String, new DateTime(2021, 3, 5, 14, 7, 9, 123));
             insert.AddField("Flag", (object)true);
+            insert.AddField("Price", 9.5);
+            insert.Fields.Add(new SqlInsertField("Title"));
             insert.Output.Fields.Add("Id");
-            Sql("INSERT INTO [Users] (Name,Age,Data,Created,Flag) OUTPUT inserted.[Id] VALUES (N'a''b',3,0x01FF,'20210305 14:07:09.123',1);SELECT SCOPE_IDENTITY()", insert);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+            try {
+                Sql("INSERT INTO [Users] (Name,Age,Data,Created,Flag,Price,Title) OUTPUT inserted.[Id] VALUES (N'a''b',3,0x01FF,'20210305 14:07:09.123',1,9.5,NULL);SELECT SCOPE_IDENTITY()", insert);
+            } finally {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var archive = new SqlInsert("[Archive]");
             archive.AddField("Name");

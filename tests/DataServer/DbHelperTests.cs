@@ -91,6 +91,11 @@ namespace EvneNo.Tests.DataServer
                 Assert.Equal(1, reader.GetNInt(4));
                 Assert.False(reader.Read());
             }
+
+            var cancelled = db.CreateReader(Sql("SELECT Id FROM [Items]"));
+            Assert.True(cancelled.Read());
+            cancelled.Cancel();
+            cancelled.Dispose();
         }
 
         [Fact]
@@ -124,15 +129,17 @@ namespace EvneNo.Tests.DataServer
         }
 
         [Fact]
-        public void TotalCountCountsPlainAndGroupedSelects()
+        public void TotalCountCountsPlainGroupedAndDistinctSelects()
         {
             var sql = Select("Name");
             sql.Where.Add(Items.Table.Id, SqlComparisonOperator.GreaterOrEqual, 2);
             Assert.Equal(4, db.GetTotalCount(sql, 0));
 
-            var grouped = Select("YEAR(Created)");
-            grouped.AutoGroup = true;
-            Assert.Equal(2, db.GetTotalCount(grouped, 0));
+            foreach(var grouped in new[] { new SqlSelect(Items.Table) { AutoGroup = true }, new SqlSelect(Items.Table) { GroupBy = { "YEAR(Created)" } }, new SqlSelect(Items.Table) { Distinct = true } })
+            {
+                grouped.Fields.Add("YEAR(Created)");
+                Assert.Equal(2, db.GetTotalCount(grouped, 0));
+            }
         }
 
         [Theory]

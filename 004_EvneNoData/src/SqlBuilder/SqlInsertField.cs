@@ -5,11 +5,10 @@ namespace EvneNo.Data.SqlBuilder
       private readonly ValueMode valueMode;
 
       /// <summary>
-      /// Passes false as the ValueMode argument, which relies on an implicit conversion of false to
-      /// a ValueMode value.
+      /// A field without a value, in ValueMode.Raw, so it is written as NULL.
       /// </summary>
       public SqlInsertField( string field )
-         : this( field, false )
+         : this( field, ValueMode.Raw )
       { }
 
       public SqlInsertField( string field, ValueMode valueMode )

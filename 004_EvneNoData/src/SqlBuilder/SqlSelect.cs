@@ -399,6 +399,7 @@ namespace EvneNo.Data.SqlBuilder
             // FOR XML is appended last, and it is rejected for EXISTS, paging, CTE or INTO output.
             if(Exists || IsPaging || Cte != null || !StringUtility.IsNullOrEmpty( IntoTable ))
                throw new NotSupportedException();
+            sb.AppendLine();
             sb.AppendLine("FOR XML RAW, TYPE");
          }
 
@@ -451,9 +452,9 @@ namespace EvneNo.Data.SqlBuilder
 
          Order.Clear();
 
-         // With AutoGroup the grouped fields stay, so the query returns one row per group and the
-         // count is the number of rows.
-         if(AutoGroup)
+         // A grouped or distinct query keeps its fields, so it returns one row per group or value and
+         // the count is the number of rows.
+         if(AutoGroup || GroupBy.Count > 0 || Having.Count > 0 || Distinct)
             return null;
 
          Fields.Clear();
