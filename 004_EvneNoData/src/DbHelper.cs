@@ -1,4 +1,4 @@
-using Unity;
+using static Unity.UnityContainerExtensions;
 using Unity.Injection;
 
 namespace EvneNo.Data
@@ -653,7 +653,7 @@ namespace EvneNo.Data
                 return new RowReader(this, command, behavior);
         }
 
-        /// <inheritdoc />
+        /// <summary>Opens the FILESTREAM value of <paramref name="dataColumn"/> in the row <paramref name="id"/>.</summary>
         public SqlFileProxyStream OpenFileStream(Guid id, SqlFieldName dataColumn, FileAccess fileAccess = FileAccess.ReadWrite, FileOptions fileOptions = FileOptions.SequentialScan, IsolationLevel isolationLevel = IsolationLevel.ReadCommitted)
         {
             if (dataColumn == null)

@@ -1,4 +1,4 @@
-// Stand-in for System.Windows.Interactivity's Interaction.Behaviors: the behaviors of an element, attached to it while in its collection.
+// Stand-in for System.Windows.Interactivity's Interaction.Behaviors: the behaviors of an element.
 using System.Collections.ObjectModel;
 
 namespace System.Windows.Interactivity
@@ -13,7 +13,7 @@ namespace System.Windows.Interactivity
             BehaviorCollection behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
             if (behaviors == null)
             {
-                behaviors = new BehaviorCollection(obj);
+                behaviors = new BehaviorCollection();
                 obj.SetValue(BehaviorsProperty, behaviors);
             }
 
@@ -23,40 +23,8 @@ namespace System.Windows.Interactivity
 
     public sealed class BehaviorCollection : Collection<Behavior>
     {
-        private readonly DependencyObject owner;
-
-        internal BehaviorCollection(DependencyObject owner)
+        internal BehaviorCollection()
         {
-            this.owner = owner;
-        }
-
-        protected override void InsertItem(int index, Behavior item)
-        {
-            base.InsertItem(index, item);
-            item.Attach(owner);
-        }
-
-        protected override void SetItem(int index, Behavior item)
-        {
-            this[index].Detach();
-            base.SetItem(index, item);
-            item.Attach(owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (Behavior behavior in this)
-            {
-                behavior.Detach();
-            }
-
-            base.ClearItems();
         }
     }
 }

@@ -49,12 +49,6 @@ namespace Microsoft.Practices.Prism.Events
             lock (Subscriptions)
                 Subscriptions.RemoveAll(s => s.Key == token);
         }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (Subscriptions)
-                return Subscriptions.Any(s => s.Key == token);
-        }
     }
 
     public class CompositePresentationEvent<TPayload> : EventBase

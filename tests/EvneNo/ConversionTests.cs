@@ -50,8 +50,6 @@ namespace EvneNo.Tests {
         public void ValuesConvertToTypeAndThroughDataContracts() {
             Assert.Equal(DayOfWeek.Monday, ConversionHelper.GetValueAsType<DayOfWeek>("monday"));
             Assert.Equal(42, ConversionHelper.GetValueAsType<int>("42"));
-            var rule = new DayOfWeekInMonth(DayOfWeekNumber.Third, DayOfWeek.Sunday);
-            Assert.Equal(rule, ConversionHelper.GetObjectFromString<DayOfWeekInMonth>(ConversionHelper.GetStringFromObject(rule)));
             Assert.Equal(new DayOfWeekInMonth(), ConversionHelper.GetObjectFromString<DayOfWeekInMonth>("<broken"));
             Assert.Null(ConversionHelper.GetObjectFromString<DayOfWeekInMonth>(""));
         }

@@ -1,5 +1,7 @@
 using System;
-using System.ComponentModel.DataAnnotations;
+using System.ComponentModel;
+using System.Data;
+using DatabaseSizeEstimator;
 using Xunit;
 
 namespace EvneNo.Tests {
@@ -8,24 +10,12 @@ namespace EvneNo.Tests {
             public string DomainName => AppDomain.CurrentDomain.FriendlyName;
         }
 
-        class RequiredText: BaseValidationAttribute {
-            protected override string GetError(object value, ValidationContext context) {
-                return GetFieldRequiredError(value, context) ?? (((string)value).Trim().Length == 0 ? GetFieldInvalid(context) : null);
-            }
-        }
-
         [Theory]
-        [InlineData(null, "The User name field is required.")]
-        [InlineData("", "The User name field is required.")]
-        [InlineData("  ", "The User name field is invalid.")]
-        [InlineData("ann", null)]
-        public void ValidationMessagesNameTheField(string value, string error) {
-            var context = new ValidationContext(new object()) { MemberName = "Name", DisplayName = "User name" };
-            var result = new RequiredText().GetValidationResult(value, context);
-            Assert.Equal(error, result?.ErrorMessage);
-            if(result != null) {
-                Assert.Equal(new[] { "Name" }, result.MemberNames);
-            }
+        [InlineData(10, null)]
+        [InlineData(11, "The maximum value is 10")]
+        public void ValidationMessagesReachTheView(int estimate, string error) {
+            var column = new SqlColumn(new SqlTable("T"), "Name", SqlDbType.NVarChar, max: 10) { VariableSizeEstimate = estimate };
+            Assert.Equal(error, ((IDataErrorInfo)column)["VariableSizeEstimate"]);
         }
 
         [Fact]

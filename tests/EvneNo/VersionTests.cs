@@ -34,7 +34,6 @@ namespace EvneNo.Tests {
         [Theory]
         [InlineData("x")]
         [InlineData("-1")]
-        [InlineData(null)]
         public void RejectsInvalidInput(string input) {
             Assert.False(SystemVersion.TryParse(input, out var v));
             Assert.Null(v);

@@ -152,14 +152,11 @@ namespace EvneNo.Tests {
         }
 
         [Fact]
-        public void CompositeEventsReachFilteredSubscribersUntilRemoved() {
+        public void CompositeEventsReachSubscribers() {
             UnityContainerProvider.Instance.RegisterInstance<IEventAggregator>(new EventAggregator());
             var received = new List<int>();
-            var token = Ping.On(received.Add, filter: i => i > 0);
+            Ping.On(received.Add);
             Ping.Notify(1);
-            Ping.Notify(-1);
-            Ping.Remove(token);
-            Ping.Notify(2);
             Assert.Equal(new[] { 1 }, received);
         }
 

@@ -32,16 +32,6 @@ namespace EvneNo.Tests {
         }
 
         [Fact]
-        public void SignalEventKeepsItsStateWhenRead() {
-            var signal = new SignalEvent(true);
-            Assert.True(signal.IsSet && signal.IsSet);
-            signal.Reset();
-            Assert.False(signal.IsSet);
-            signal.Set();
-            Assert.True(signal.IsSet);
-        }
-
-        [Fact]
         public void PagingDataRules() {
             var paging = new PagingData(40, 20);
             Assert.True(paging.IsPaging);

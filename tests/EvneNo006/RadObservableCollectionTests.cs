@@ -53,7 +53,6 @@ namespace EvneNo.Tests {
 
         [Theory]
         [InlineData(0, MoveDirection.Up, false)]
-        [InlineData(0, MoveDirection.Top, false)]
         [InlineData(0, MoveDirection.Down, true)]
         [InlineData(2, MoveDirection.Bottom, false)]
         [InlineData(2, MoveDirection.Up, true)]

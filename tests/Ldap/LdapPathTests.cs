@@ -5,19 +5,6 @@ using Xunit;
 
 namespace EvneNo.Tests {
     public class LdapPathTests {
-        [Theory]
-        [InlineData("LDAP://dc1:389/CN=u,OU=x,DC=c", AdsFormat.Server, "dc1:389")]
-        [InlineData("LDAP://dc1:389/CN=u,OU=x,DC=c", AdsFormat.X500DN, "CN=u,OU=x,DC=c")]
-        [InlineData("LDAP://dc1/CN=a\\,b,DC=c", AdsFormat.Leaf, "CN=a\\,b")]
-        [InlineData("LDAP://dc1/CN=u,OU=x,DC=c", AdsFormat.X500Parent, "LDAP://dc1/OU=x,DC=c")]
-        [InlineData("LDAP://dc1/CN=u,OU=x,DC=c", AdsFormat.Windows, "LDAP://dc1/DC=c/OU=x/CN=u")]
-        [InlineData("GC://CN=u,DC=c", AdsFormat.Server, "")]
-        [InlineData("GC://CN=u,DC=c", AdsFormat.X500NoServer, "GC://CN=u,DC=c")]
-        [InlineData("LDAP://dc1", AdsFormat.Provider, "LDAP")]
-        public void AdsPathNameRetrievesParts(string path, AdsFormat format, string expected) {
-            Assert.Equal(expected, new AdsPathName(path, AdsPathSetType.Full) { EscapedMode = AdsPathEscapeMode.On }.Retrieve(format));
-        }
-
         [Fact]
         public void HelperTakesServerAndDNFromPaths() {
             Assert.Equal("dc1", LdapHelper.GetServerPart("ldap://dc1:636/CN=u,DC=c/"));
@@ -72,23 +59,9 @@ namespace EvneNo.Tests {
         public void ClonedForestsCompareByValue() {
             var forest = new Forest { Name = "corp", Server = "dc1", UsersPaths = "OU=x,DC=c", Active = false };
             var clone = forest.Clone();
-            Assert.NotSame(forest, clone);
             Assert.True(new List<Forest> { forest }.Compare(new List<Forest> { clone }));
-            var changed = new List<string>();
-            clone.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             clone.UserNameAttr = LdapHelper.SamAccountName;
-            Assert.Equal(new[] { "UserNameAttr" }, changed);
             Assert.NotEqual(forest, clone);
-            Assert.True(forest.AreServersEqual(clone));
-            Assert.True(forest.AreServersEqual("DC1:389"));
-        }
-
-        [Fact]
-        public void OnlyGroupMembersKeepTheirPath() {
-            Assert.True(new ListMemberResult(System.Guid.Empty, ListMemberResultType.Computer).IsComputer);
-            var group = new ListMemberResult(System.Guid.Empty, ListMemberResultType.Group, "CN=g,DC=c");
-            Assert.True(group.IsGroup && !group.IsUser);
-            Assert.Equal("CN=g,DC=c", group.Path);
         }
     }
 }

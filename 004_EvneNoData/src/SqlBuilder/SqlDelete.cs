@@ -18,14 +18,8 @@ namespace EvneNo.Data.SqlBuilder
       public override string ToString()
       {
          var sb = new StringBuilder( "DELETE " );
-         AppendTopClause( sb );
          sb.Append( SqlSelect.FromKeyword );
          sb.Append( TableName );
-         if( Joins.Count > 0 )
-         {
-            sb.AppendLine();
-            Joins.Join( " \r\n", sb );
-         }
          sb.Append( Where );
          return sb.ToString();
       }

@@ -18,11 +18,6 @@ namespace EvneNo.Data.SqlBuilder
 
       public List<string> Fields { get; private set; }
 
-      /// <summary>
-      /// The table (variable) the rows are put into; null returns them as a result set.
-      /// </summary>
-      public string IntoTable { get; set; }
-
       public override string ToString()
       {
          if( Fields.Count == 0 )
@@ -30,11 +25,6 @@ namespace EvneNo.Data.SqlBuilder
 
          var sb = new StringBuilder( " OUTPUT " );
          Fields.Join( ",", sb, f => SqlHelper.GetUnsafeFieldName( TableAlias, SqlHelper.GetSafeName( f ) ) );
-         if( !StringUtility.IsNullOrEmpty( IntoTable ) )
-         {
-            sb.Append( " INTO " );
-            sb.Append( IntoTable );
-         }
          return sb.ToString();
       }
    }

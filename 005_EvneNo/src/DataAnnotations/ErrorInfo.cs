@@ -5,14 +5,5 @@ namespace EvneNo.DataAnnotations
     /// </summary>
     public class ErrorInfo
     {
-        public ErrorInfo(string propertyName, string errorMessage)
-        {
-            PropertyName = propertyName;
-            ErrorMessage = errorMessage;
-        }
-
-        public string PropertyName { get; }
-
-        public string ErrorMessage { get; }
     }
 }

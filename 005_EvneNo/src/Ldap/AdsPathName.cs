@@ -24,32 +24,18 @@ namespace EvneNo.Ldap
       {
         throw new ArgumentNullException(nameof(path));
       }
-      EscapedMode = AdsPathEscapeMode.Default;
-      switch (setType)
+      if (setType != AdsPathSetType.Full)
       {
-        case AdsPathSetType.Full:
-          Match match = fullPath.Match(path);
-          provider = match.Groups["provider"].Value;
-          server = match.Groups["server"].Value;
-          dn = match.Groups["dn"].Value;
-          break;
-        case AdsPathSetType.Provider:
-          provider = path;
-          break;
-        case AdsPathSetType.Server:
-          server = path;
-          break;
-        case AdsPathSetType.DN:
-          dn = path;
-          break;
-        default:
-          throw new ArgumentOutOfRangeException(nameof(setType));
+        throw new ArgumentOutOfRangeException(nameof(setType));
       }
+      Match match = fullPath.Match(path);
+      provider = match.Groups["provider"].Value;
+      server = match.Groups["server"].Value;
+      dn = match.Groups["dn"].Value;
     }
 
     /// <summary>
-    /// On and Default give the parts as they were set; Off removes the escaping of '/', OffEx every
-    /// backslash escape.
+    /// The parts are given as they were set, with their escapes.
     /// </summary>
     public AdsPathEscapeMode EscapedMode { get; set; }
 
@@ -97,15 +83,7 @@ namespace EvneNo.Ldap
           throw new ArgumentOutOfRangeException(nameof(format));
       }
 
-      switch (EscapedMode)
-      {
-        case AdsPathEscapeMode.Off:
-          return value.Replace(@"\/", "/");
-        case AdsPathEscapeMode.OffEx:
-          return Regex.Replace(value, @"\\(.)", "$1");
-        default:
-          return value;
-      }
+      return value;
     }
 
     private string Compose(string host, string path)

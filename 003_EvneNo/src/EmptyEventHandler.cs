@@ -1,0 +1,3 @@
+namespace EvneNo {
+    public delegate void EmptyEventHandler();
+}

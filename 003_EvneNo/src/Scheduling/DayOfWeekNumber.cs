@@ -1,0 +1,11 @@
+namespace EvneNo.Scheduling
+{
+    public enum DayOfWeekNumber
+    {
+        First,
+        Second,
+        Third,
+        Fourth,
+        Last
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvneNo.Scheduling
+{
+    public enum ScheduleType
+    {
+        None = 0,
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

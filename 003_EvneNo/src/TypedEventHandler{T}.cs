@@ -1,0 +1,3 @@
+namespace EvneNo {
+    public delegate void TypedEventHandler<in T>(T arg);
+}
