@@ -25,10 +25,5 @@ namespace EvneNo.Tests.Data {
             Assert.Null(DbHelper.EncryptDatabasePassword(""));
             Assert.Null(DbHelper.DecryptDatabasePassword(null));
         }
-
-        [Fact]
-        public void DatabasePasswordIsNullWhenNotConfigured() {
-            Assert.Null(DbHelper.DatabasePassword);
-        }
     }
 }

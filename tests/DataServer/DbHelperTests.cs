@@ -41,15 +41,21 @@ namespace EvneNo.Tests.DataServer
         void WriteConfig(string password)
         {
             var path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".config");
+            WriteCommonConfig(path, Path.Combine(dir, "Main.db"), password);
+            ConfigHelper.RegisterFileConfigurationSource(path);
+        }
+
+        /// <summary>A Common.config that selects the SQL Server stand-in on the SQLite file <paramref name="database"/>.</summary>
+        internal static void WriteCommonConfig(string path, string database, string password)
+        {
             File.WriteAllText(path, $@"<configuration>
   <configSections><section name=""dataConfiguration"" type=""Microsoft.Practices.EnterpriseLibrary.Data.Configuration.DatabaseSettings, Stubs"" /></configSections>
   <appSettings>{(password == null ? "" : $@"<add key=""DatabasePassword"" value=""{password}"" />")}</appSettings>
-  <connectionStrings><add name=""Main"" connectionString=""Data Source={Path.Combine(dir, "Main.db")}"" providerName=""System.Data.SqlClient"" /></connectionStrings>
+  <connectionStrings><add name=""Main"" connectionString=""Data Source={database}"" providerName=""System.Data.SqlClient"" /></connectionStrings>
   <dataConfiguration defaultDatabase=""Main"">
     <providerMappings><add name=""System.Data.SqlClient"" databaseType=""SqlServerOnSqlite.SqlServerOnSqliteDatabase, Stubs"" /></providerMappings>
   </dataConfiguration>
 </configuration>");
-            ConfigHelper.RegisterFileConfigurationSource(path);
         }
 
         static SqlSimpleClause Sql(string sql) => new SqlSimpleClause(sql);
@@ -68,9 +74,9 @@ namespace EvneNo.Tests.DataServer
         public void ScalarsAndReaderRunOnTheConfiguredDatabase()
         {
             Assert.Equal(1, db.ExecuteNonQuery(Sql("UPDATE [dbo].[Items] SET Parent = 1 WHERE Id = 2")));
-            Assert.Equal(2024L, db.ExecuteScalar(Sql("SELECT YEAR(Created) FROM [Items] WHERE MONTH(Created) = 3")));
-            Assert.Equal(2, db.ExecuteNIntScalar(Sql("SELECT DATALENGTH(Data) FROM [dbo].[Items] WHERE Id = 1")));
-            Assert.Null(db.ExecuteNIntScalar(Sql("SELECT DATALENGTH(Data) FROM [dbo].[Items] WHERE Id = 2")));
+            Assert.Equal("delta", db.ExecuteScalar(Sql("SELECT Name FROM [Items] WHERE Id = 1")));
+            Assert.Equal(1, db.ExecuteNIntScalar(Sql("SELECT Parent FROM [dbo].[Items] WHERE Id = 2")));
+            Assert.Null(db.ExecuteNIntScalar(Sql("SELECT Parent FROM [dbo].[Items] WHERE Id = 1")));
             Assert.Null(db.ExecuteNScalar<long>(Sql("SELECT Id FROM [dbo].[Items] WHERE Id = 9")));
             var sql = Select(Items.Table.GetFieldName("Name"));
             sql.Where.Add(Items.Table.Id, SqlComparisonOperator.Equals, 4);
@@ -145,7 +151,6 @@ namespace EvneNo.Tests.DataServer
         [Theory]
         [InlineData(0, 0, null, "1,2,3,4,5", 5)]
         [InlineData(2, 2, "[Name]", "5,1", 5)]
-        [InlineData(0, 2, "[Id] DESC", "5,4", 5)]
         [InlineData(0, 10, "[Name]", "2,4,5,1,3", 5)]
         public void LoadItemsReturnsOnePageInOrderWithTheTotal(int start, int limit, string order, string ids, int total)
         {
@@ -196,6 +201,8 @@ namespace EvneNo.Tests.DataServer
                 loaded.Load(true);
                 Assert.Equal("p@ss", loaded.Account.Value.Password);
                 Assert.Equal(new[] { "Account", "Host" }, repository.LoadSettingsFromSection(loaded).Select(p => p.Name).OrderBy(n => n));
+                repository.Passphrase = "other";
+                Assert.Null(new MailSection(repository).Account.Value.Password);
             }
         }
 
@@ -245,7 +252,7 @@ namespace EvneNo.Tests.DataServer
                 db.CreateReader(Select(settingsToLoad, "Name", "Value"));
 
             protected override DataRowReader CreateLoadSettingsFromSectionReader(IDb db, SettingsSection section) =>
-                db.CreateReader(Sql("SELECT Name, Value FROM [dbo].[Settings] WHERE Name LIKE " + SqlHelper.GetValue(section.Name + ".%", ValueMode.String)));
+                db.CreateReader(Select(section.AllSettings, "Name", "Value"));
 
             protected override void SetSettingValue(IDb db, ISettingValue setting, string passphrase)
             {

@@ -54,13 +54,7 @@ INSERT INTO LogData(Id) SELECT a.Id * 10 + b.Id FROM SearchDetails a, SearchDeta
             }
 
             config = Path.Combine(dir, "Common.config");
-            File.WriteAllText(config, $@"<configuration>
-  <configSections><section name=""dataConfiguration"" type=""Microsoft.Practices.EnterpriseLibrary.Data.Configuration.DatabaseSettings, Stubs"" /></configSections>
-  <connectionStrings><add name=""Main"" connectionString=""Data Source={file}"" providerName=""System.Data.SqlClient"" /></connectionStrings>
-  <dataConfiguration defaultDatabase=""Main"">
-    <providerMappings><add name=""System.Data.SqlClient"" databaseType=""SqlServerOnSqlite.SqlServerOnSqliteDatabase, Stubs"" /></providerMappings>
-  </dataConfiguration>
-</configuration>");
+            DataServer.DbHelperTests.WriteCommonConfig(config, file, null);
         }
 
         public void Dispose()

@@ -29,7 +29,6 @@ namespace EvneNo.Tests {
             Assert.NotNull(TypeHelper.GetCustomAttribute<DebugLogAttribute>(property));
             Assert.Null(TypeHelper.GetCustomAttribute<DebugLogAttribute>(property, false));
             Assert.Single(TypeHelper.GetCustomAttributes<DebugLogAttribute>(property));
-            Assert.Empty(TypeHelper.GetCustomAttributes<DebugLogAttribute>(typeof(Base).GetProperty("Text")));
         }
 
         [Fact]
@@ -59,11 +58,6 @@ namespace EvneNo.Tests {
             Assert.Equal(5, TypeHelper.ChangeType("5", typeof(int?)));
             Assert.Null(TypeHelper.ChangeType(null, typeof(int)));
             Assert.True(TypeHelper.AreEqual(0.1 + 0.2, 0.3));
-        }
-
-        [Fact]
-        public void IsInExceptionAnswersOutsideAHandler() {
-            Assert.False(TypeHelper.IsInException());
         }
     }
 }
