@@ -14,9 +14,9 @@ namespace EvneNo.Ldap
     private static readonly Regex fullPath = new Regex(@"^(?:(?<provider>[A-Za-z]+):(?://)?)?(?:(?<server>[^/=]+)(?:/|$))?(?<dn>.*)$", RegexOptions.Singleline);
     private static readonly Regex unescapedComma = new Regex(@"(?<!\\),");
 
-    private string provider = string.Empty;
-    private string server = string.Empty;
-    private string dn = string.Empty;
+    private readonly string provider;
+    private readonly string server;
+    private readonly string dn;
 
     public AdsPathName(string path, AdsPathSetType setType)
     {
