@@ -255,7 +255,7 @@ namespace DatabaseSizeEstimator
             matchDataHistory.Rows = 0;
 
             long locations = data.LocationsPerEndpoint;
-            long lastSize = 0;
+            long lastSize = SumTables();
 
             // 1. simulate searches
             using (MonthlySizes.CreateSuspendScope(false))
@@ -537,9 +537,10 @@ SELECT AVG(Count) FROM Counts";
                     }
                     catch
                     {
-                        // A failed measurement sets the figure to 0, which later turns off that
-                        // part of the simulation. It is not reported.
-                        result = 0;
+                        // A failed measurement keeps its previous figure and is listed in the
+                        // message thrown at the end.
+                        sb.AppendLine(TypeHelper.ExtractPropertyInfo(pair.First).Name);
+                        continue;
                     }
 
                     // The long result is cast to int. A value outside the int range does not fit

@@ -65,9 +65,16 @@ namespace EvneNo.Tests
             Assert.Equal(620, Table(estimator, "MatchDataHistory").Rows);
             Assert.Equal(new[] { "Month 1", "Month 2", "Month 3" }, estimator.MonthlySizes.Select(m => m.Name));
             Assert.All(estimator.MonthlySizes, m => Assert.True(m.Value > 0));
-            Assert.Equal(estimator.TotalSize, estimator.MonthlySizes.Sum(m => m.Value));
             Assert.Equal(estimator.Tables.Sum(t => t.Size), estimator.TotalSize);
             Assert.Equal(16L << 30, estimator.TotalRamSize);
+            // The months hold the growth alone, without the starting rows (50 locations, 100 matches).
+            foreach (var name in new[] { "SearchDetails", "SearchHistory", "LogData", "MatchDataHistory" })
+            {
+                Table(estimator, name).Rows = 0;
+            }
+            Table(estimator, "MatchLocations").Rows = Table(estimator, "MatchLocationDetails").Rows = 50;
+            Table(estimator, "Matches").Rows = 100;
+            Assert.Equal(estimator.TotalSize - estimator.Tables.Sum(t => t.Size), estimator.MonthlySizes.Sum(m => m.Value));
 
             // A new estimate reaches the sizes of tables whose rows the next simulation leaves unchanged.
             var data = Inputs();
