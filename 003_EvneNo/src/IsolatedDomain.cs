@@ -14,7 +14,13 @@ namespace EvneNo {
             domain = AppDomain.CreateDomain("Isolated:" + Guid.NewGuid(), null, AppDomain.CurrentDomain.SetupInformation);
             var type = typeof(T);
             // T must be creatable by a public parameterless constructor in its assembly.
-            Value = (T)domain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName);
+            try {
+                Value = (T)domain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName);
+            } catch {
+                // No object is handed out to dispose, so the new domain is unloaded here.
+                Dispose();
+                throw;
+            }
         }
 
         public T Value { get; }

@@ -225,13 +225,13 @@ namespace EvneNo
                 parameterTypes[i] = parameters[i - skipFirst].ParameterType;
             }
 
-            DynamicMethod dynamicMethod = new DynamicMethod("NonVirtualInvoker_" + method.Name, method.ReturnType, parameterTypes);
+            DynamicMethod dynamicMethod = new DynamicMethod("NonVirtualInvoker_" + method.Name, method.ReturnType, parameterTypes, true);
             var generator = dynamicMethod.GetILGenerator();
 
             // load all parameters
             for (var i = 0; i < parameterTypes.Length; i++)
             {
-                generator.Emit(OpCodes.Ldarg, i);
+                generator.Emit(OpCodes.Ldarg, (short)i);
             }
 
             // Call rather than Callvirt runs exactly this implementation, even when a derived type
