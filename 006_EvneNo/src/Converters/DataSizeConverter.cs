@@ -20,7 +20,7 @@ namespace EvneNo.Converters
 
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            StringBuilder sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder(256);
             long size = (long)System.Convert.ChangeType(value, typeof(long));
 
             if (size == long.MaxValue)
