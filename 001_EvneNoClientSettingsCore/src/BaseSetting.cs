@@ -48,6 +48,7 @@ namespace EvneNo.ClientSettings.Core
         /// </summary>
         /// <value><c>True</c> if restart is required; otherwise, <c>false</c>.</value>
         [XmlAttribute("Restart")]
+        [DataMember]
         public bool RequiresRestart { get; set; }
 
         /// <summary>
@@ -101,8 +102,6 @@ namespace EvneNo.ClientSettings.Core
             }
 
             AllowMultipleValues = source.AllowMultipleValues;
-            // RequiresRestart is copied here and compared in Equals, but it has no DataMember, so
-            // data contract serialization does not carry it.
             RequiresRestart = source.RequiresRestart;
             SettingType = source.SettingType;
             // The list reference is shared rather than copied, so a setting built by copying uses

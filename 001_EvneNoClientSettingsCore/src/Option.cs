@@ -36,8 +36,8 @@ namespace EvneNo.ClientSettings.Core
             Explanation = option.Explanation;
             Name = option.Name;
             Value = option.Value;
-            // The list is shared, not copied, so a clone and its source see the same platforms.
-            Platforms = option.Platforms;
+            // The list is copied, so a clone and its source keep their own platforms.
+            Platforms = option.Platforms?.ToList();
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace EvneNo.ClientSettings.Core
          {
             throw new ArgumentNullException("definitions");
          }
-         // The list is static and reset on every call, so concurrent calls would share and corrupt
-         // it.
+         // The list is kept per thread and reset on every call, so concurrent calls do not share it.
          settingsGroup = new List<DefinitionSetting>();
          GroupSettings(definitions.Categories);
          StringBuilder sb = new StringBuilder();
@@ -35,7 +34,8 @@ namespace EvneNo.ClientSettings.Core
          });
          return sb.ToString();
       }
-      private static List<DefinitionSetting> settingsGroup = new List<DefinitionSetting>();
+      [ThreadStatic]
+      private static List<DefinitionSetting> settingsGroup;
       private static RegType GetRegType(BaseSetting def)
       {
          switch (def.SettingType)
@@ -57,8 +57,7 @@ namespace EvneNo.ClientSettings.Core
          {
             case SettingType.Bit:
                return DisplayType.Boolean;
-            // Binary values are shown as plain strings; GetValues has no Binary case and throws
-            // for them.
+            // Binary values are shown as plain strings, with their default as GetValues gives it.
             case SettingType.Binary:
                return DisplayType.String;
             case SettingType.String:
@@ -80,6 +79,7 @@ namespace EvneNo.ClientSettings.Core
             case SettingType.Bit:
                return string.Empty;
             case SettingType.String:
+            case SettingType.Binary:
                return def.DefaultValue ?? string.Empty;
             case SettingType.Integer:
                // Hex option values such as "0x10" are written as decimal ("16"), others pass

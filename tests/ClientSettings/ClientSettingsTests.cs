@@ -20,11 +20,13 @@ namespace EvneNo.Tests {
   <Category Name=""Display"">
     <Setting Name=""Font"" Type=""String"" Default=""Arial"" AdminGuide=""true"" />
     <Setting Name=""Hidden"" Type=""String"" />
+    <Setting Name=""Key"" Type=""Binary"" Default=""0A0B"" AdminGuide=""true"" />
   </Category>
 </SettingDefinitions>";
 
         private const string Template = @";EvneNo
 MACHINE\Software\EvneNo\Client\Display\Font,1,%Display-Font%,2,Arial
+MACHINE\Software\EvneNo\Client\Display\Key,3,%Display-Key%,2,0A0B
 MACHINE\Software\EvneNo\Client\Search\Types,4,%Search-Types%,5,1|Files,2|Mail"","" local,4|Databases
 MACHINE\Software\EvneNo\Client\Search\Advanced\Enabled,4,%Search-Advanced-Enabled%,0
 MACHINE\Software\EvneNo\Client\Search\Advanced\Level,4,%Search-Advanced-Level%,3,1|Low,16|High
