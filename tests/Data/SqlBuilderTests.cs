@@ -68,6 +68,7 @@ namespace EvneNo.Tests.Data {
                 "GROUP BY [Users].[Name]\n" +
                 "HAVING SUM(Amount) >= 10\n" +
                 "ORDER BY UserName DESC\nFOR XML RAW, TYPE\n", s);
+            Sql("CROSS APPLY dbo.F(1) AS f", new SqlApply(new SqlFuncCall("dbo.F", "1")) { Alias = "f" });
         }
 
         [Fact]
@@ -129,6 +130,7 @@ namespace EvneNo.Tests.Data {
             Sql("SELECT (CASE WHEN (Kind = 1) THEN ('one') ELSE ('z') END) AS [K]," +
                 "CAST((CASE WHEN (Deleted IS NOT NULL) THEN (1) ELSE (0) END) as bit) AS [B],MAX(Id),LEN(Name) AS [L]," +
                 "CONVERT(VARBINARY(MAX), EncryptByPassPhrase('p''w{', Secret)) AS [E],UPPER(Name),[Users].[Name].PathName()\n", s);
+            Sql("UPPER([Users].[Name].PathName())", new SqlSelectFieldRuntimeWrapper(new SqlSelectPathNameField(U.Name), "UPPER({0})"));
             Sql("SELECT dbo.F(1)\n", new SqlSelectFunc(new SqlFuncCall("dbo.F", "1"), false));
             Sql("SELECT *\nFROM dbo.T(1)", new SqlSelectFunc(new SqlFuncCall("dbo.T", "1")));
         }

@@ -43,7 +43,7 @@ namespace EvneNo.Data.SqlBuilder
         }
 
         /// <summary>
-        /// Any type other than Outer is written as CROSS; Alias is never written into the output.
+        /// Any type other than Outer is written as CROSS.
         /// </summary>
         public override string ToString()
         {
@@ -62,6 +62,12 @@ namespace EvneNo.Data.SqlBuilder
             sb.Append(" APPLY ");
 
             sb.Append(TableName);
+
+            if (!String.IsNullOrEmpty(Alias))
+            {
+                sb.Append(" AS ");
+                sb.Append(Alias);
+            }
 
             return sb.ToString();
         }

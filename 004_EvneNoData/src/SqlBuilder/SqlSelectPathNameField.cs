@@ -35,5 +35,10 @@ namespace EvneNo.Data.SqlBuilder
             // whatever the base class renders.
             return base.GetProcessedField() + ".PathName()";
         }
+
+        public override SqlSelectField Clone()
+        {
+            return new SqlSelectPathNameField(this);
+        }
     }
 }
