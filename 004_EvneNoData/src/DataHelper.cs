@@ -41,17 +41,28 @@ namespace EvneNo.Data
 				db.BeginTransaction(IsolationLevel.Serializable);
 			}
 
-            db.ExecuteNonQuery(sql);
+			try
+			{
+				db.ExecuteNonQuery(sql);
 
-            // Inside a caller's transaction a false result from extraAction neither commits nor
-            // rolls back here.
-            if ((extraAction == null || extraAction(db)) && isTransactionStarted)
-			{
-				db.CommitTransaction();
+				// Inside a caller's transaction a false result from extraAction neither commits nor
+				// rolls back here.
+				if ((extraAction == null || extraAction(db)) && isTransactionStarted)
+				{
+					db.CommitTransaction();
+				}
+				else if (isTransactionStarted)
+				{
+					db.RollbackTransaction();
+				}
 			}
-			else if (isTransactionStarted)
+			catch
 			{
-				db.RollbackTransaction();
+				if (isTransactionStarted)
+				{
+					db.RollbackTransaction();
+				}
+				throw;
 			}
 		}
 

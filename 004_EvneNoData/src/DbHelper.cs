@@ -243,13 +243,8 @@ namespace EvneNo.Data
             if (scalar == null || Convert.IsDBNull(scalar))
                 return null;
 
-            try {
-                // Conversion failures are swallowed as null, so a non-numeric value looks the same
-                // as a missing one to the callers that throw DataProcessingException.
-                return (T)Convert.ChangeType(scalar, typeof(T));
-            } catch (Exception) {
-                return null;
-            }
+            // A value that cannot be converted throws, so it is not taken for a missing one.
+            return (T)Convert.ChangeType(scalar, typeof(T));
         }
 
         /// <summary>Creates connection stirng without database name.</summary>

@@ -150,7 +150,7 @@ namespace EvneNo.Data
 					{
 						// Disabled while the handler runs so a slow reset cannot overlap with the
 						// next tick.
-						timer.Enabled = false;
+						((Timer)sender).Enabled = false;
 
 						try
 						{
@@ -158,7 +158,7 @@ namespace EvneNo.Data
 						}
 						finally
 						{
-							timer.Enabled = true;
+							((Timer)sender).Enabled = true;
 						}
 					};
 
