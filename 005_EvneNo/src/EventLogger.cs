@@ -314,8 +314,8 @@ namespace EvneNo
                     entry.Categories.Add(Category);
                 }
 
-                // Logger-level context goes in first so call context can add to it; Add throws on
-                // a duplicate key.
+                // Logger-level context goes in first so call context can add to it; a call context
+                // key that the logger-level context also holds replaces its value.
                 var extProps = new Dictionary<string, object>();
 
                 if (extraContext.IsValueCreated)
@@ -339,7 +339,7 @@ namespace EvneNo
                     {
                         foreach (var ctx in contextProperties)
                         {
-                            extProps.Add(ctx.Key, ctx.Value);
+                            extProps[ctx.Key] = ctx.Value;
                         }
                     }
                 }

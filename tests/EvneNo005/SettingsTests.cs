@@ -53,6 +53,24 @@ namespace EvneNo.Tests {
         }
 
         [Fact]
+        public void FileChangeLeavesTheRegisteredSourceUndisposed() {
+            var path = Path.Combine(dir, "Common.config");
+            WriteConfig(path, "one");
+            var source = new TrackedSource(path);
+            UnityContainerProvider.Instance.RegisterInstance<IConfigurationSource>(ConfigHelper.CommonConfigRegistryName, source);
+            Assert.Equal("one", ConfigHelper.GetAppSettingsValue("Key"));
+
+            WriteConfig(path, "two");
+            var watch = Stopwatch.StartNew();
+            while(source.Reads < 2 && watch.Elapsed < TimeSpan.FromSeconds(10)) {
+                ConfigHelper.GetAppSettingsValue("Key");
+                Thread.Sleep(50);
+            }
+            Assert.Equal(2, source.Reads);
+            Assert.False(source.Disposed);
+        }
+
+        [Fact]
         public void MissingCommonFileFallsBackToTheProgramSettings() {
             ConfigHelper.RegisterFileConfigurationSource(Path.Combine(dir, "missing.config"));
             Assert.Equal(string.Empty, ConfigHelper.GetAppSettingsValue("Key", false));
@@ -93,6 +111,16 @@ namespace EvneNo.Tests {
         }
 
         [Fact]
+        public void SetModifiedBeforeLoadSavesTheStoredValue() {
+            var repository = new MemoryRepository();
+            repository.Store["Mail.Retries"] = "3";
+            var settings = new Settings(repository);
+            settings.Mail.Retries.SetModified();
+            Assert.True(settings.Save());
+            Assert.Equal("3", repository.Store["Mail.Retries"]);
+        }
+
+        [Fact]
         public void FailedSaveRejectsTheChangeAndLogsTheError() {
             var settings = new Settings(new MemoryRepository { Fail = true });
             settings.Mail.Retries.Value = 5;
@@ -128,6 +156,16 @@ namespace EvneNo.Tests {
                 Assert.True(e[2].RelatedActivityId == e[1].ActivityId && e[3].RelatedActivityId == e[1].ActivityId);
                 Assert.Equal("p", e[4].ExtendedProperties["Path"]);
                 Assert.IsType<InvalidOperationException>(e[4].ExtendedProperties[EventLogger.ExtendedProperties.Exception]);
+            }
+        }
+
+        [Fact]
+        public void CallContextReplacesALoggerContextKey() {
+            using(var capture = new Capture()) {
+                var log = EventLogger.CreateGeneralLog();
+                log.Context["Path"] = "logger";
+                log.LogWithContext("Saved", new Dictionary<string, object> { { "Path", "call" } });
+                Assert.Equal("call", capture.Entries.Single().ExtendedProperties["Path"]);
             }
         }
 
@@ -260,6 +298,23 @@ namespace EvneNo.Tests {
         }
 
         public class Ping: BaseCompositeEvent<Ping, int> {}
+
+        /// <summary>A file source that counts its section reads and records its disposal.</summary>
+        class TrackedSource: FileConfigurationSource, IConfigurationSource, IDisposable {
+            public int Reads;
+            public bool Disposed;
+
+            public TrackedSource(string path) : base(path) {}
+
+            System.Configuration.ConfigurationSection IConfigurationSource.GetSection(string sectionName) {
+                Reads++;
+                return GetSection(sectionName);
+            }
+
+            void IDisposable.Dispose() {
+                Disposed = true;
+            }
+        }
 
         /// <summary>Copies the log entries written on the creating thread.</summary>
         class Capture: TraceListener {

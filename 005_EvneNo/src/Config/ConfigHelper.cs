@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using EvneNo.Security;
 using EvneNo.Unity;
@@ -172,8 +173,13 @@ namespace EvneNo.Config
         {
             get
             {
-                EnsureCommonSource();
-                return commonConfigurationSource;
+                // Under the lock, so a reset from the watcher thread cannot drop the source
+                // between the ensure call and the return.
+                lock (commonConfigurationSourceLocker)
+                {
+                    EnsureCommonSource();
+                    return commonConfigurationSource;
+                }
             }
         }
 
@@ -424,7 +430,10 @@ namespace EvneNo.Config
                 {
                     // The field is set to null while still under the lock, so the next
                     // EnsureCommonSource builds a new source instead of returning a disposed one.
-                    commonConfigurationSource.Dispose();
+                    // A source the container holds as its instance is left to the container, since
+                    // the next EnsureCommonSource resolves that same object again.
+                    if (!UnityContainerProvider.Instance.Registrations.Any(r => r.RegisteredType == typeof(IConfigurationSource) && r.Name == CommonConfigRegistryName && r.LifetimeManager.GetValue() == commonConfigurationSource))
+                        commonConfigurationSource.Dispose();
                     commonConfigurationSource = null;
                 }
             }

@@ -301,7 +301,7 @@ namespace EvneNo.Config
     {
       lock (locker)
       {
-        newValue = GetCurrentValue();
+        newValue = Value;
         Modified = true;
       }
       OnChanged();
