@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 
 namespace EvneNo
 {
@@ -27,13 +28,9 @@ namespace EvneNo
         {
             if (data.IsNullOrEmpty())
                 return data;
-            var stringBuilder = new StringBuilder(data);
-            // Ampersand goes first here too. Double quotes are left as they are, so "a\"b" comes
-            // back unchanged.
-            stringBuilder.Replace("&", "&amp;");
-            stringBuilder.Replace(">", "&gt;");
-            stringBuilder.Replace("<", "&lt;");
-            return stringBuilder.ToString();
+            // Quotes, backslashes and control characters get their JSON escapes, and <, > and '
+            // become \u escapes, so the text can also stand inside an HTML page.
+            return HttpUtility.JavaScriptStringEncode(data);
         };
 
         /// <summary>Changes slash.</summary>

@@ -48,7 +48,7 @@ namespace EvneNo.Tests {
         [Fact]
         public void StringProcessorsEscape() {
             Assert.Equal("&lt;a title=&quot;x&quot;&gt;&amp;&lt;/a&gt;", StringProcessors.EscapeForHtml("<a title=\"x\">&</a>"));
-            Assert.Equal("&lt;&amp;&gt;\"", StringProcessors.EscapeForJson("<&>\""));
+            Assert.Equal(@"\u003cb\u003e \""x\"" \\", StringProcessors.EscapeForJson("<b> \"x\" \\"));
             Assert.Equal("O''Brien", StringProcessors.EscapeForSql("O'Brien"));
             Assert.Null(StringProcessors.EscapeForSql(null));
             Assert.Equal(@"it\'s", StringProcessors.EscapeSingleQuotes("it's"));
