@@ -313,7 +313,8 @@ namespace EvneNo.Ldap
                 id = new Guid((byte[])PropertyManager.GetPropertyValue(holder.Object, "objectGUID", true));
             }
 
-            return new List<SystemUser> { GetUser(id) };
+            var user = GetUser(id);
+            return user != null ? new List<SystemUser> { user } : new List<SystemUser>();
         }
 
         /// <summary>
@@ -937,15 +938,16 @@ namespace EvneNo.Ldap
 
                                         var queue = new Queue<string>();
                                         queue.Enqueue(startPath);
-                                        // Breadth-first expansion: nested groups are queued, and
-                                        // users are checked or collected. In single mode the loop
-                                        // stops at the first level that contains the user, and
-                                        // nothing is cached.
+                                        var visited = new HashSet<string>(queue, StringComparer.OrdinalIgnoreCase);
+                                        // Breadth-first expansion: nested groups are queued once each,
+                                        // so cyclic nesting ends, and users are checked or collected.
+                                        // In single mode the loop stops at the first level that
+                                        // contains the user, and nothing is cached.
                                         while (queue.Count > 0)
                                         {
                                             var members = this.ListMembers(queue.Dequeue());
 
-                                            members.Where(g => !g.Second).ForEach(g => queue.Enqueue(g.First));
+                                            members.Where(g => !g.Second && visited.Add(g.First)).ForEach(g => queue.Enqueue(g.First));
 
                                             var users = members.Where(g => g.Second).Select(g => g.First);
 

@@ -12,7 +12,7 @@ namespace EvneNo.Ldap
   [Guid("9068270b-0939-11d1-8be1-00c04fd8d503")]
   public interface IAdsLargeInteger
   {
-    long HighPart
+    int HighPart
     {
       [SuppressUnmanagedCodeSecurity]
       get;
@@ -20,7 +20,7 @@ namespace EvneNo.Ldap
       set;
     }
 
-    long LowPart
+    int LowPart
     {
       [SuppressUnmanagedCodeSecurity]
       get;

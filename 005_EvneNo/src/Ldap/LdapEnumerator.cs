@@ -281,15 +281,16 @@ namespace EvneNo.Ldap
         {
           Queue<string> queue = new Queue<string>();
           queue.Enqueue(LdapHelper.TrimHost(entry.Path));
+          HashSet<string> visited = new HashSet<string>(queue, StringComparer.OrdinalIgnoreCase);
           // Breadth-first walk over nested groups; only a subtree scope follows member groups.
-          // Groups are not tracked as visited, so cyclic nesting would be queued again.
+          // Each group is queued once, so cyclic nesting ends.
           while (queue.Count > 0)
           {
             string path = queue.Dequeue();
             IEnumerable<ListMemberResult> results = LdapHelper.ListMembers(forestInfo, path, new DummyThreadedProcessor(), logScope, type.HasFlag(LdapObjectTypes.Users), type.HasFlag(LdapObjectTypes.Computer), (type.HasFlag(LdapObjectTypes.Users) || type.HasFlag(LdapObjectTypes.Computer)) ? onFound : null, type.HasFlag(LdapObjectTypes.Group) ? onFound : null, searchScope);
             if (searchScope == SearchScope.Subtree)
             {
-              foreach (ListMemberResult item in results.Where(m => m.IsGroup))
+              foreach (ListMemberResult item in results.Where(m => m.IsGroup && visited.Add(m.Path)))
               {
                 queue.Enqueue(item.Path);
               }

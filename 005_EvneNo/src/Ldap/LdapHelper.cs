@@ -407,17 +407,21 @@ namespace EvneNo.Ldap
 			// A missing or invalid forest makes this method return without calling the action, so
 			// callers cannot tell that case apart from one with no match.
 			var info = GetCurrentForestsInfo().Find(forest);
+			ForestInfo created = null;
 			if (info == null)
 			{
 				if (createForestInfoIfNeeded)
-					info = forest.CreateForestInfo();
+					info = created = forest.CreateForestInfo();
 				else
 					return;
 			}
 			if (info.IsValid == false)
 				return;
 
-			FindObject(info.DirectoryInfo, path, setupSearcher, action, rawPath);
+			// A forest info created here is not cached, so its connections are released after the
+			// search.
+			using (created?.DirectoryInfo)
+				FindObject(info.DirectoryInfo, path, setupSearcher, action, rawPath);
 		}
 
 		/// <summary>
@@ -452,9 +456,11 @@ namespace EvneNo.Ldap
 					if (found == false)
 					{
 						var forestInfo = GetCurrentForestsInfo().Find(forest);
+						ForestInfo created = null;
 						if (forestInfo == null)
-							forestInfo = forest.CreateForestInfo();
+							forestInfo = created = forest.CreateForestInfo();
 						if (forestInfo.IsValid)
+							using (created?.DirectoryInfo)
 							using (var uiEntry = forestInfo.DirectoryInfo.CreateEntry(path, false))
 								found = IsGroup(uiEntry);
 					}
