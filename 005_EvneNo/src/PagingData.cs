@@ -41,7 +41,7 @@ namespace EvneNo
         public bool IsPagingNeeded(int resultCount)
         {
             // Paging is needed past the first page, or when a result count reaches the page size.
-            return Start > 0 || resultCount >= Limit;
+            return IsPaging && (Start > 0 || resultCount >= Limit);
         }
 
         /// <summary>

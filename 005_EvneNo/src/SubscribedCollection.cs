@@ -90,8 +90,9 @@ namespace EvneNo
         {
             if (item == null)
                 throw new ArgumentNullException(nameof(item));
-            // Only the handler is detached; the item stays in the list.
+            // The handler is detached and the item leaves the list, so it can be subscribed again.
             item.PropertyChanged -= ItemOnPropertyChanged;
+            Remove(item);
         }
 
         void ItemOnPropertyChanged(object sender, PropertyChangedEventArgs e)
