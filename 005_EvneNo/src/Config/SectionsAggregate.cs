@@ -39,8 +39,8 @@ namespace EvneNo.Config
     public bool? Save()
     {
       // Saves every section in one repository call; the nullable result is passed through
-      // unchanged.
-      return Repository.Save(sections);
+      // unchanged, and is null when no repository is registered.
+      return Repository?.Save(sections);
     }
   }
 }

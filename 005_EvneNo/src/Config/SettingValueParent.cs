@@ -116,7 +116,7 @@ namespace EvneNo.Config
 
     public void Clear()
     {
-      GetAllSettings().ForEach(p => p.Clear());
+      AllSettings.ForEach(p => p.Clear());
     }
 
     /// <summary>
