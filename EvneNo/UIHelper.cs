@@ -310,8 +310,7 @@ namespace EvneNo
         /// </summary>
         public static int ConvertFromColor(Color color)
         {
-            int value = (color.R << 16) | (color.G << 8) | (color.B);
-            return value;
+            return (color.R << 16) | (color.G << 8) | (color.B);
         }
 
         /// <summary>
