@@ -193,9 +193,9 @@ namespace EvneNo
                 {
                     DependencyObject parent = queue.Dequeue();
 
-                    foreach (Behavior bi in Interaction.GetBehaviors(parent))
+                    foreach (Behavior behavior in Interaction.GetBehaviors(parent))
                     {
-                        bi.Detach();
+                        behavior.Detach();
                     }
 
                     int count = VisualTreeHelper.GetChildrenCount(parent);
@@ -207,9 +207,9 @@ namespace EvneNo
             }
             else
             {
-                foreach (Behavior bi in Interaction.GetBehaviors(obj))
+                foreach (Behavior behavior in Interaction.GetBehaviors(obj))
                 {
-                    bi.Detach();
+                    behavior.Detach();
                 }
             }
         }
