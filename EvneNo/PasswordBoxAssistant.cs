@@ -57,9 +57,9 @@ namespace EvneNo
         /// Attaches or detaches the PasswordChanged handler as BindPassword toggles; removing first
         /// keeps at most one subscription.
         /// </summary>
-        private static void OnBindPasswordChanged(DependencyObject dp, DependencyPropertyChangedEventArgs e)
+        private static void OnBindPasswordChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            PasswordBox box = dp as PasswordBox;
+            PasswordBox box = d as PasswordBox;
             if (box == null)
             {
                 return;
