@@ -63,7 +63,7 @@ namespace EvneNo.Security
             {
                 // Under ASP.NET hosting, only an authenticated request user counts. Outside
                 // hosting, the thread principal is used.
-                var v = HostingEnvironment.IsHosted
+                var identityName = HostingEnvironment.IsHosted
                     ? HttpContext.Current?.User?.Identity?.IsAuthenticated == true
                         ? HttpContext.Current.User.Identity.Name
                         : null
@@ -71,7 +71,7 @@ namespace EvneNo.Security
                 Guid guid;
                 // The identity name must be a GUID; any other name gives null rather than an
                 // exception.
-                return v.IsNullOrEmpty() || !Guid.TryParse(v, out guid) ? (Guid?) null : guid;
+                return identityName.IsNullOrEmpty() || !Guid.TryParse(identityName, out guid) ? (Guid?) null : guid;
             }
         }
         public static Guid? GetUserId(Guid? id = null)
