@@ -259,11 +259,11 @@ namespace EvneNo.Ldap
 
 			string extendedMessage;
 			// Invalid syntax error, throw exception
-			if (ex.ErrorCode == -2147016654)
+			if (ex.ErrorCode == unchecked((int)ErrorInvalidSyntax))
 			{
 				extendedMessage = "The LDAP query syntax is invalid.";
 			}
-			else if (ex.ErrorCode == -2147016656)
+			else if (ex.ErrorCode == unchecked((int)ErrorNotFound))
 			{
 				extendedMessage = "The object does not exist in the directory.";
 			}
@@ -704,7 +704,7 @@ namespace EvneNo.Ldap
 					{
 						// Invalid syntax or a missing object end the listing with the members
 						// collected so far.
-						if (comEx.ErrorCode == -2147016654 || comEx.ErrorCode == -2147016656)
+						if (comEx.ErrorCode == unchecked((int)ErrorInvalidSyntax) || comEx.ErrorCode == unchecked((int)ErrorNotFound))
 							break;
 						throw;
 					}
