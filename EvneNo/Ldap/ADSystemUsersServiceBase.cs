@@ -104,12 +104,12 @@ namespace EvneNo.Ldap
 
         internal static string GetEscapedFilterValue(string filterValue, bool escapeWildChar)
         {
-            var very = new[] { '(', ')', '*', '\\' };
-            var veryExceptWildChar = new[] { '(', ')', '\\' };
+            var specialChars = new[] { '(', ')', '*', '\\' };
+            var specialCharsExceptWildChar = new[] { '(', ')', '\\' };
 
             // Index of the first character that needs escaping. With none found, the input is
             // returned unchanged and nothing is allocated.
-            int length = escapeWildChar ? filterValue.IndexOfAny(very) : filterValue.IndexOfAny(veryExceptWildChar);
+            int length = escapeWildChar ? filterValue.IndexOfAny(specialChars) : filterValue.IndexOfAny(specialCharsExceptWildChar);
             if (length == -1)
             {
                 return filterValue;
