@@ -409,9 +409,8 @@ namespace EvneNo.Ldap
 
                 try
                 {
-                    // Despite its name, this table maps each mapping setting to the schema syntax
-                    // it requires. It is passed on as the syntaxes argument.
-                    var attributesInUse = new Hashtable
+                    // Maps each mapping setting to the schema syntax it requires.
+                    var syntaxes = new Hashtable
                                               {
                                                   { "attributeMapUsername", "DirectoryString" },
                                                   { "attributeMapEmail", "DirectoryString" }
@@ -441,7 +440,7 @@ namespace EvneNo.Ldap
                     {
                         this.ValidateSchemaMapping(
                                 allAttributesInUse,
-                                attributesInUse,
+                                syntaxes,
                                 userObjectAttributes,
                                 "attributeMapUsername",
                                 this.Forest.UserNameAttr,
@@ -460,7 +459,7 @@ namespace EvneNo.Ldap
                     {
                         this.ValidateSchemaMapping(
                                 allAttributesInUse,
-                                attributesInUse,
+                                syntaxes,
                                 userObjectAttributes,
                                 "attributeMapEmail",
                                 this.Forest.UserEmailAttr,
