@@ -1,10 +1,10 @@
 namespace EvneNo.Ldap
 {
+  /// <summary>
+  /// Values are passed to the directory API as-is; don't renumber.
+  /// </summary>
   public enum AdsFormat
   {
-    /// <summary>
-    /// Values are passed to the directory API as-is; don't renumber.
-    /// </summary>
     Windows = 1,
     WindowsNoServer = 2,
     WindowsDN = 3,

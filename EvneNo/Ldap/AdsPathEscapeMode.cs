@@ -2,11 +2,11 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace EvneNo.Ldap
 {
+  /// <summary>
+  /// Values are passed to the directory API as-is; don't renumber.
+  /// </summary>
   public enum AdsPathEscapeMode
   {
-    /// <summary>
-    /// Values are passed to the directory API as-is; don't renumber.
-    /// </summary>
     Default = 1,
     On = 2,
     Off = 3,

@@ -1,10 +1,10 @@
 namespace EvneNo.Ldap
 {
+  /// <summary>
+  /// Values are passed to the directory API as-is; don't renumber.
+  /// </summary>
   public enum AdsPathSetType
   {
-    /// <summary>
-    /// Values are passed to the directory API as-is; don't renumber.
-    /// </summary>
     Full = 1,
     Provider = 2,
     Server = 3,

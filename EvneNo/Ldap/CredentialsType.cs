@@ -1,10 +1,10 @@
 namespace EvneNo.Ldap
 {
+  /// <summary>
+  /// Tells whether Windows credentials are used.
+  /// </summary>
   public enum CredentialsType
   {
-    /// <summary>
-    /// Tells whether Windows credentials are used.
-    /// </summary>
     Windows,
     NonWindows
   }

@@ -1,10 +1,10 @@
 namespace EvneNo.Ldap
 {
+  /// <summary>
+  /// Unknown covers directories that were not recognized.
+  /// </summary>
   public enum DirectoryType
   {
-    /// <summary>
-    /// Unknown covers directories that were not recognized.
-    /// </summary>
     AD,
     Adam,
     Unknown
