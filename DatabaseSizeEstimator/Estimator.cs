@@ -40,7 +40,7 @@ namespace DatabaseSizeEstimator
 
                 foreach (var colElement in tableEl.Elements(DacPacHelper.RelationshipXName).Single(e => e.GetAttributeValue("Name") == "Columns").Elements(DacPacHelper.EntryXName).Elements(DacPacHelper.ElementXName))
                 {
-                    Func<string, XElement> property = propertyType => colElement.Elements(DacPacHelper.PropertyXName).FirstOrDefault(e => e.GetAttributeValue("Name") == propertyType);
+                    Func<string, XElement> property = propertyName => colElement.Elements(DacPacHelper.PropertyXName).FirstOrDefault(e => e.GetAttributeValue("Name") == propertyName);
 
                     switch (colElement.GetAttributeValue("Type"))
                     {
@@ -335,14 +335,14 @@ namespace DatabaseSizeEstimator
             TotalSize = SumTables();
 
             // compute ram
-            var historyTableSize = Tables.First(t => t.DisplayName == DbSchema.MatchDataHistory.RawTableName).Rows;
+            var historyRows = Tables.First(t => t.DisplayName == DbSchema.MatchDataHistory.RawTableName).Rows;
 
             long? gbRam = null;
             // The tiers are checked in ascending order and the first threshold above the row count
             // wins. For example, 12,000,000 history rows falls under 25,000,000 and gives 24 GB.
             foreach (var pair in new[] { new Pair<long, long>(10000000, 16), new Pair<long, long>(25000000, 24), new Pair<long, long>(50000000, 32) })
             {
-                if (historyTableSize < pair.First)
+                if (historyRows < pair.First)
                 {
                     gbRam = pair.Second;
                     break;
@@ -467,7 +467,7 @@ SELECT AVG(Count) FROM Counts;";
 
                 // This counts distinct searches per endpoint per calendar month and then averages
                 // those counts, which matches the per-endpoint monthly meaning of Searches.
-                var searchesPerFreeCommonTerritorySql =
+                var searchesPerMonthSql =
                     $@"WITH Counts AS
 (
 	SELECT CAST(COUNT(DISTINCT {DbSchema.SearchDetails.Id}) AS bigint) Count FROM {DbSchema.SearchDetails} 
@@ -520,7 +520,7 @@ SELECT AVG(Count) FROM Counts";
                 model.Add(new Pair<Expression<Func<int>>, string>(() => data.LocationsPerEndpoint, locationsPerEndpointSql));
                 model.Add(new Pair<Expression<Func<int>>, string>(() => data.MatchesPerLocation, matchesPerLocationSql));
                 model.Add(new Pair<Expression<Func<int>>, string>(() => data.LogLinesPerSearch, logLinesPerSearchSql));
-                model.Add(new Pair<Expression<Func<int>>, string>(() => data.Searches, searchesPerFreeCommonTerritorySql));
+                model.Add(new Pair<Expression<Func<int>>, string>(() => data.Searches, searchesPerMonthSql));
                 model.Add(new Pair<Expression<Func<int>>, string>(() => data.NewLocationsPerSearch, newLocationsPerSearchSql));
                 model.Add(new Pair<Expression<Func<int>>, string>(() => data.ProtectedLocationsPerSearch, protectedLocationsPerSearchSql));
 
