@@ -502,9 +502,9 @@ Counts AS
 SELECT AVG(Count) FROM Counts;";
 
                 var protectedActions = EndpointsDataHandler.GetProtectedActions().Cast<int>().ToList();
-                // Action type 1 is counted as protected along with the protected actions returned
+                // Ignore is counted as protected along with the protected actions returned
                 // by EndpointsDataHandler.
-                protectedActions.Add(1);
+                protectedActions.Add((int)MatchActionType.Ignore);
 
                 var protectedLocationsPerSearchSql = $@"WITH Counts AS
 (
