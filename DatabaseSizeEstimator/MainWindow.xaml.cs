@@ -57,9 +57,9 @@ namespace DatabaseSizeEstimator
 
 			Estimator.Load();
 
-			var IdentityCycleDefaultPath = System.IO.Path.Combine(ResourcesHelper.ExecutionPath, "Default.xml");
-			if (System.IO.File.Exists(IdentityCycleDefaultPath))
-				Load(IdentityCycleDefaultPath);
+			var defaultPath = System.IO.Path.Combine(ResourcesHelper.ExecutionPath, "Default.xml");
+			if (System.IO.File.Exists(defaultPath))
+				Load(defaultPath);
 
 			// Set last, so bindings first evaluate against the setup from Default.xml when that
 			// file exists.
