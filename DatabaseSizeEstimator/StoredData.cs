@@ -13,8 +13,7 @@ namespace DatabaseSizeEstimator
         {
             var text = File.ReadAllText(path);
             var serializer = new XmlDataContractSerializer<StoredData>();
-            var control = serializer.Read(text);
-            return control;
+            return serializer.Read(text);
         }
 
         public StoredData(List<SqlTable> tables, SimulationData data)
