@@ -59,7 +59,7 @@ namespace DatabaseSizeEstimator
             // Example: 1000 data pages and 100 index rows per page give 1 + ceil(log100(10)) = 2
             // levels, summing ceil(1000/100) + ceil(1000/10000) = 10 + 1 pages.
             var indexLevels = (long)(1 + Math.Ceiling(
-                Math.Log((double)dataPages / (double)indexRowsPerPage, (double)indexRowsPerPage)));
+                Math.Log((double)dataPages / indexRowsPerPage, indexRowsPerPage)));
             long sum = 0;
             for (var i = 1; i <= indexLevels; ++i)
             {
