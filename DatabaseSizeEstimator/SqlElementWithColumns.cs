@@ -59,8 +59,8 @@ namespace DatabaseSizeEstimator
             var variableColumnsOverhead = variableColsCount > 0
                 ? (2 + ((variableColsCount * 2) + variableColsSize))
                 : 0;
-            var n = 2 + ((colsCount + 7) / 8);
-            var rowSize = fixedColsSize + variableColumnsOverhead + n + rowOverhead;
+            var nullBitmap = 2 + ((colsCount + 7) / 8);
+            var rowSize = fixedColsSize + variableColumnsOverhead + nullBitmap + rowOverhead;
 
             // Each row also takes a 2-byte slot entry; a row larger than a page still counts as
             // one row per page so later divisions never divide by zero.
