@@ -118,8 +118,8 @@ namespace EvneNo.ClientSettings.Core
 
                 // The seeded container takes the type of the highest Priority policy; other types
                 // are added through AddContainer as they come.
-                var setting = new PolicyContainer() { ContainerType = toMergeSettings.Last().FirstContainer.ContainerType };
-                merged.Containers.Add(setting);
+                var container = new PolicyContainer() { ContainerType = toMergeSettings.Last().FirstContainer.ContainerType };
+                merged.Containers.Add(container);
 
                 foreach (var policy in toMergeSettings)
                 {
@@ -132,12 +132,12 @@ namespace EvneNo.ClientSettings.Core
                     {
                         var destCategory = toContainer.Categories.EnsureCategory(category.Path);
 
-                        foreach (var setting2 in category.Settings)
+                        foreach (var setting in category.Settings)
                         {
                             // Settings are matched by name within the category at the same path.
-                            if (destCategory.Settings.FindByName(setting2) == null)
+                            if (destCategory.Settings.FindByName(setting) == null)
                             {
-                                destCategory.Add(setting2.Clone());
+                                destCategory.Add(setting.Clone());
                             }
                         }
                     }
