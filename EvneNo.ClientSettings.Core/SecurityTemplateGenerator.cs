@@ -92,11 +92,11 @@ namespace EvneNo.ClientSettings.Core
       }
       private static void GroupSettings(IEnumerable<Category<DefinitionSetting>> categories)
       {
-         List<Category<DefinitionSetting>> categorielist = categories.ToList();
+         List<Category<DefinitionSetting>> categoryList = categories.ToList();
          // Sorting uses the category's own comparison, so output order follows it, with each
          // category's settings placed before those of its subcategories.
-         categorielist.Sort();
-         foreach (var c in categorielist)
+         categoryList.Sort();
+         foreach (var c in categoryList)
          {
             settingsGroup.AddRange(c.Settings.Where(s => s.IsInAdminGuide));
             if (c.Categories.Any())
