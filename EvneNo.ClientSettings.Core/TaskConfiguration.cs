@@ -187,7 +187,7 @@ namespace EvneNo.ClientSettings.Core
         {
             // The enum value zero counts as not set, so the element is left out of the XML in that
             // case.
-            get { return (int)DistributedSearchType != 0; }
+            get { return DistributedSearchType != DistributedSearchType.None; }
         }
 
         ///<inheritdoc/>
