@@ -11,7 +11,7 @@ namespace EvneNo.ClientSettings.Core
   {
     /// <summary>
     /// Values start at 1 and are stored as database keys, so add new members only at the end and
-    /// never reorder; IgnoredHashes is 1 and ResetProfilePassword is 29.
+    /// never reorder; IgnoredHashes is 1 and ResetProfilePassword is 24.
     /// </summary>
     IgnoredHashes = 1,
     IgnoredMatches,

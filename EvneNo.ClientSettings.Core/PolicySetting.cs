@@ -57,7 +57,7 @@ namespace EvneNo.ClientSettings.Core
         }
 
         /// <summary>
-        /// Remove this setting from the <see cref="CategoryBase{PolicySetting}.Settings"/> collection.
+        /// Remove this setting from the <see cref="Category{PolicySetting}.Settings"/> collection.
         /// </summary>
         public void Remove()
         {
