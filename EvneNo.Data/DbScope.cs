@@ -87,7 +87,7 @@ namespace EvneNo.Data
                 throw new ArgumentNullException("db");
 
             ConnectionStringBuilder = db.CreateConnectionStringBuilder();
-            Connection = new ServerConnection((System.Data.SqlClient.SqlConnection)(object)db.Connection);
+            Connection = new ServerConnection((System.Data.SqlClient.SqlConnection)db.Connection);
 
             try
             {

@@ -100,7 +100,7 @@ namespace EvneNo.Data
                 {
                     selectStatement.AddField(s, null);
                 }
-                using (IDbCommand command = ((IBaseDb) db).CreateCommand(selectStatement))
+                using (IDbCommand command = db.CreateCommand(selectStatement))
                 {
                     // Runs before execution so a dependency created here binds to this command's
                     // notification request.

@@ -758,7 +758,7 @@ namespace EvneNo.Data
                finishDate = (DateTime?)value;
                // Position is read as a short from the backup header and widened to the file
                // number.
-               position = (int?)((short)row["Position"]);
+               position = (short)row["Position"];
             }
          }
 

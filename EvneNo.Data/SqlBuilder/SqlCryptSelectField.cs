@@ -13,7 +13,7 @@ namespace EvneNo.Data
             /// is copied in addition to what the base copies.
             /// </summary>
             protected SqlCryptSelectField(SqlCryptSelectField field)
-                : base((SqlSelectFieldWrapper) field)
+                : base(field)
             {
                 if (field == null)
                     throw new ArgumentNullException(nameof(field));

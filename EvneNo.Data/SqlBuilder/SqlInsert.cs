@@ -141,9 +141,8 @@ namespace EvneNo.Data.SqlBuilder
         /// <returns>The new SqlInsertField instance created.</returns>
         public SqlInsertField AddField(String field, Byte[] value)
         {
-            // The cast passes the array to SqlInsertField as Object, not through a more specific
-            // constructor.
-            SqlInsertField instanceField = new SqlInsertField(field, (Object) value);
+            // The array takes the object constructor, so it is written in Raw mode as a hex literal.
+            SqlInsertField instanceField = new SqlInsertField(field, value);
 
             this.Fields.Add(instanceField);
 

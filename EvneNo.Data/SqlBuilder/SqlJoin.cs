@@ -6,7 +6,7 @@ namespace EvneNo.Data.SqlBuilder
    public class SqlJoin : ISqlJoin
    {
       public SqlJoin(DbTable table, string field1, string field2)
-         : this(table == null ? (string)null : table.TableName, field1, field2)
+         : this(table == null ? null : table.TableName, field1, field2)
       {
       }
 

@@ -27,7 +27,7 @@ namespace EvneNo.Data.SqlBuilder
         }
 
         public SqlSelectFuncField(SqlFuncCall func, bool canGroup = false, string alias = null)
-            : base((string)null, alias)
+            : base(null, alias)
         {
             this.canGroup = canGroup;
             Func = func;
