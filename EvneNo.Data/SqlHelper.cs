@@ -91,7 +91,7 @@ namespace EvneNo.Data
       public static uint GetBatchSize()
       {
          var settingsProvider = DbSettingsProvider.TryResolve();
-         return (settingsProvider == null) ? 500u : settingsProvider.BatchSize;
+         return (settingsProvider == null) ? DbSettingsProvider.DefaultBatchSize : settingsProvider.BatchSize;
       }
 
       public static string GetSafeName(string name)

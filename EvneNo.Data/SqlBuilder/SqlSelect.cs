@@ -392,7 +392,7 @@ namespace EvneNo.Data.SqlBuilder
          }
 
          if(Exists)
-            sb.AppendFormat(")) THEN {0} ELSE {1} END", 1, 0);
+            sb.AppendFormat(")) THEN {0} ELSE {1} END", SqlBoolCaseSelectField.TrueValue, SqlBoolCaseSelectField.FalseValue);
 
          if(ForXml)
          {
