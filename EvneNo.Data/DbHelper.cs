@@ -399,8 +399,8 @@ namespace EvneNo.Data
             // can be compared to the current database.
             var initialCatalog = CreateConnectionStringBuilder().InitialCatalog;
             DbCommand command;
-            using (var db = new Disposer<DbCommand>()) {
-                command = db.Object = Db.GetStoredProcCommand(storedProcedureName, parameterValues);
+            using (var disposer = new Disposer<DbCommand>()) {
+                command = disposer.Object = Db.GetStoredProcCommand(storedProcedureName, parameterValues);
                 command.CommandTimeout = CommandTimeout;
                 command.Connection = (DbConnection)Connection;
                 command.Transaction = (DbTransaction)Transaction;
@@ -424,7 +424,7 @@ namespace EvneNo.Data
                         }
                     }
                 }
-                command = db.Detach();
+                command = disposer.Detach();
             }
             return command;
         }

@@ -859,13 +859,12 @@ namespace EvneNo.Data
          string safeDatabaseName = databaseName ?? new SqlConnectionStringBuilder(db.Db.ConnectionString).InitialCatalog;
          // SINGLE_USER WITH ROLLBACK IMMEDIATE drops other sessions and rolls back their work;
          // MULTI_USER then reopens the database.
-         string q = String.Concat("\r\nUSE master\r\nIF (DB_ID(N'", EscapeLiteral(safeDatabaseName), "') IS NOT NULL)\r\nBEGIN\r\n",
+         string query = String.Concat("\r\nUSE master\r\nIF (DB_ID(N'", EscapeLiteral(safeDatabaseName), "') IS NOT NULL)\r\nBEGIN\r\n",
             "\tALTER DATABASE [", EscapeIdentifier(safeDatabaseName), "] SET SINGLE_USER WITH ROLLBACK IMMEDIATE \r\n",
             "\tALTER DATABASE [", EscapeIdentifier(safeDatabaseName), "] SET MULTI_USER\r\n",
             "END");
 
-         var cmd = new SqlSimpleClause(q);
-         db.ExecuteNonQuery(cmd);
+         db.ExecuteNonQuery(new SqlSimpleClause(query));
 
          // The pool is cleared after closing so pooled connections to the dropped sessions are not
          // reused.
