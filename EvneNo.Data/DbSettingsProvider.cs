@@ -7,8 +7,8 @@ namespace EvneNo.Data
 	public sealed class DbSettingsProvider : IDbSettingsProvider
 	{
 		/// <summary>
-		/// Used when no provider is registered, likely in seconds; the shown code does not state
-		/// the unit.
+		/// A default for the timeout callback, in seconds like CommandTimeout; nothing here reads it
+		/// (with no provider registered, SimpleDbHelper.DefaultCommandTimeout is 90).
 		/// </summary>
 		public const Int32 DefaultTimeout = 600;
 

@@ -53,8 +53,8 @@ namespace EvneNo.Data.SqlBuilder
         }
 
         /// <summary>
-        /// Throws if there is no WHEN clause or if ElseValue is empty, so the check at 994 always
-        /// passes.
+        /// Throws if there is no WHEN clause or if ElseValue is empty, so the ElseValue check below
+        /// always passes.
         /// </summary>
         public override string GetProcessedField()
         {
