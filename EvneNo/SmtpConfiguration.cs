@@ -68,10 +68,10 @@ namespace EvneNo
             ISmtpClient client = null;
 
             // An empty domain list disables filtering and every recipient is kept.
-            var adminAddresses = AllowedDomains.Value;
+            var allowedDomains = AllowedDomains.Value;
             var allSent = true;
 
-            if (!adminAddresses.IsEmpty())
+            if (!allowedDomains.IsEmpty())
             {
                 var logger = EventLogger.CreateGeneralLog();
 
@@ -80,7 +80,7 @@ namespace EvneNo
                 {
                     // Only the To list is filtered by domain; CC and BCC recipients are sent
                     // unchecked.
-                    if (!adminAddresses.Contains(address.Host, StringComparer.CurrentCultureIgnoreCase))
+                    if (!allowedDomains.Contains(address.Host, StringComparer.CurrentCultureIgnoreCase))
                     {
                         message.To.Remove(address);
 
