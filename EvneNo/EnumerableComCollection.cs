@@ -27,7 +27,7 @@ namespace EvneNo
         /// object is released on dispose.
         /// </summary>
         public EnumerableComCollection(IEnumerable com, bool releaseCom)
-            : base(releaseCom ? com as object : null)
+            : base(releaseCom ? com : null)
         {
             if (com == null)
             {
