@@ -111,7 +111,7 @@ namespace EvneNo.Config
         {
           // Writing a value equal to the current one raises no change. Before anything is loaded,
           // even an equal value is recorded as an edit.
-          if ((Modified || HasValue))
+          if (Modified || HasValue)
           {
             if (IsEqual(value))
             {
