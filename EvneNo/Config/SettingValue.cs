@@ -343,13 +343,11 @@ namespace EvneNo.Config
     /// </summary>
     protected virtual bool AreEqual(T value1, T value2)
     {
-      object thisVal1 = value1;
-      object thisVal2 = value2;
-      if (ReferenceEquals(thisVal1, thisVal2))
+      if (ReferenceEquals(value1, value2))
       {
         return true;
       }
-      return (!ReferenceEquals(thisVal1, null)) && (!ReferenceEquals(thisVal2, null)) && value1.Equals(value2);
+      return (!ReferenceEquals(value1, null)) && (!ReferenceEquals(value2, null)) && value1.Equals(value2);
     }
 
     /// <summary>
