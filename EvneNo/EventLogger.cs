@@ -502,6 +502,6 @@ namespace EvneNo
         /// </summary>
         readonly Lazy<DummyEventLogger> dummyLogger = new Lazy<DummyEventLogger>(LazyThreadSafetyMode.PublicationOnly);
 
-        System.Object locker = new System.Object();
+        object locker = new object();
     }
 }
