@@ -4,11 +4,11 @@ namespace EvneNo.DataAnnotations
 {
   public interface IValidatable : IInitializableModel
   {
+    bool ShouldValidate { get; }
+
     /// <summary>
     /// ExtraValidate adds its errors to the given list.
     /// </summary>
-    bool ShouldValidate { get; }
-
     void ExtraValidate(IList<ErrorInfo> errors);
   }
 }
