@@ -35,7 +35,7 @@ namespace EvneNo.Scheduling
             if (!DaysOfMonthSpecified) { return true; }
             if (daysOfMonth.Contains(now.Day)) { return true; }
             // In a 30-day month, 32 matches day 30.
-            return DateTime.DaysInMonth(now.Year, now.Month) == now.Day && daysOfMonth.Contains(32);
+            return DateTime.DaysInMonth(now.Year, now.Month) == now.Day && daysOfMonth.Contains((int)SpecialDay.LastDay);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace EvneNo.Scheduling
                 if (day >= firstDayValue) { return day; }
             }
 
-            if (daysOfMonth.Contains(32))
+            if (daysOfMonth.Contains((int)SpecialDay.LastDay))
             {
                 int day = daysInMonth;
                 if (day >= firstDayValue) { return day; }
