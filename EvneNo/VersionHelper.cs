@@ -31,8 +31,7 @@ namespace EvneNo
         {
             // Produces 16 decimal digits of UTC time: four for the year, then two each for month,
             // day, hour, minute, second and hundredths. This fits in a long.
-            var version = long.Parse(DateTime.UtcNow.ToString("yyyyMMddHHmmssff"));
-            return version;
+            return long.Parse(DateTime.UtcNow.ToString("yyyyMMddHHmmssff"));
         }
 
         /// <summary>
@@ -65,8 +64,7 @@ namespace EvneNo
             long ret = version.Major & 0xFFFFL;
             ret = ret << 16 | (version.Minor & 0xFFFFL);
             ret = ret << 16 | (version.Build & 0xFFFFL);
-            var rev = version.Revision;
-            ret = ret << 16 | (rev & 0xFFFFL);
+            ret = ret << 16 | (version.Revision & 0xFFFFL);
             return ret;
         }
 

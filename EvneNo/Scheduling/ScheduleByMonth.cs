@@ -141,8 +141,7 @@ namespace EvneNo.Scheduling
 
             if (daysOfMonth.Contains((int)SpecialDay.LastDay))
             {
-                int day = daysInMonth;
-                if (day >= firstDayValue) { return day; }
+                if (daysInMonth >= firstDayValue) { return daysInMonth; }
             }
             return null;
         }
