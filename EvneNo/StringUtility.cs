@@ -24,7 +24,7 @@ namespace EvneNo
         /// </returns>
         public static bool EqualsOrdinalIgnoreCase(this string str1, string str2)
         {
-            return EqualsIgnoreCase(str1, str2, StringComparison.OrdinalIgnoreCase);
+            return AreEqual(str1, str2, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace EvneNo
         /// </returns>
         public static bool EqualsOrdinal(this string str1, string str2)
         {
-            return EqualsIgnoreCase(str1, str2, StringComparison.Ordinal);
+            return AreEqual(str1, str2, StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -56,10 +56,10 @@ namespace EvneNo
         /// </returns>
         public static bool EqualsIgnoreCase(this string str1, string str2)
         {
-            return EqualsIgnoreCase(str1, str2, StringComparison.CurrentCultureIgnoreCase);
+            return AreEqual(str1, str2, StringComparison.CurrentCultureIgnoreCase);
         }
 
-        private static bool EqualsIgnoreCase(string str1, string str2, StringComparison comparison)
+        private static bool AreEqual(string str1, string str2, StringComparison comparison)
         {
             // Null and empty count as equal to each other in every comparison mode.
             if (IsNullOrEmpty(str1) && IsNullOrEmpty(str2))
@@ -225,8 +225,8 @@ namespace EvneNo
             }
             var title = new StringBuilder();
             int len = words.Length;
-            var space = new StringBuilder();
-            // Runs of uppercase letters and digits are buffered in space until a lowercase or
+            var run = new StringBuilder();
+            // Runs of uppercase letters and digits are buffered in run until a lowercase or
             // other character ends them.
             for (int i = 0; i < len; i++)
             {
@@ -234,11 +234,11 @@ namespace EvneNo
                 // Digits are treated like capitals, so they stay attached to the run before them.
                 if (Char.IsUpper(c) || Char.IsDigit(c))
                 {
-                    space.Append(c);
+                    run.Append(c);
                 }
                 else
                 {
-                    if (space.Length > 0)
+                    if (run.Length > 0)
                     {
                         if (title.Length > 0)
                         {
@@ -246,20 +246,20 @@ namespace EvneNo
                         }
                         // The last capital of a run of several starts the next word. Example:
                         // "XMLParser" becomes "XML Parser".
-                        if (space.Length > 1)
+                        if (run.Length > 1)
                         {
-                            int lastposition = space.Length - 1;
-                            var lastletter = space[lastposition];
-                            space.Length = lastposition;
-                            title.Append(space);
+                            int lastposition = run.Length - 1;
+                            var lastletter = run[lastposition];
+                            run.Length = lastposition;
+                            title.Append(run);
                             title.Append(" ");
                             title.Append(lastletter);
                         }
                         else
                         {
-                            title.Append(space);
+                            title.Append(run);
                         }
-                        space.Length = 0;
+                        run.Length = 0;
                     }
                     // The character that ended the run is appended right after it. A leading
                     // lowercase word, as in "myName", becomes "my Name".
@@ -267,13 +267,13 @@ namespace EvneNo
                 }
             }
             // A run still open at the end is kept whole. Example: "MyURL2" becomes "My URL2".
-            if (space.Length > 0)
+            if (run.Length > 0)
             {
                 if (title.Length > 0)
                 {
                     title.Append(" ");
                 }
-                title.Append(space);
+                title.Append(run);
             }
             return title.ToString();
         }
