@@ -113,8 +113,8 @@ namespace EvneNo.Scheduling
                     {
                         distance += 7;
                     }
-                    var firstInMonth = lastDayInMonth.Day - distance;
-                    return new Pair<int, int>(firstInMonth, firstInMonth);
+                    var lastOccurrence = lastDayInMonth.Day - distance;
+                    return new Pair<int, int>(lastOccurrence, lastOccurrence);
 
                 // Any other Number value throws.
                 default:

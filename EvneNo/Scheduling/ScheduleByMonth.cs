@@ -102,10 +102,10 @@ namespace EvneNo.Scheduling
 
             int? nextMonth = null;
 
-            var futureMonths = months.Cast<int>().ToList();
-            futureMonths.Sort();
+            var sortedMonths = months.Cast<int>().ToList();
+            sortedMonths.Sort();
 
-            foreach (var item in futureMonths)
+            foreach (var item in sortedMonths)
             {
                 if (item > month)
                 {
@@ -116,7 +116,7 @@ namespace EvneNo.Scheduling
 
             if (nextMonth == null)
             {
-                nextMonth = futureMonths.First();
+                nextMonth = sortedMonths.First();
                 firstDay = new DateTime(firstDay.Year + 1, nextMonth.Value, 1);
                 return;
             }
