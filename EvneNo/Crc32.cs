@@ -41,11 +41,11 @@ namespace EvneNo {
             }
         }
 
-        static uint Reflect(uint val, char ch) {
+        static uint Reflect(uint val, char bitCount) {
             uint target = 0;
-            for(uint i = 1; i < (ch + 1); i++) {
+            for(uint i = 1; i < (bitCount + 1); i++) {
                 if((val & 1) != 0) {
-                    target |= 1u << (int)(ch - i);
+                    target |= 1u << (int)(bitCount - i);
                 }
                 val >>= 1;
             }

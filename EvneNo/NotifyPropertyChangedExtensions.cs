@@ -8,12 +8,12 @@ namespace EvneNo {
         /// Stores the value and raises PropertyChanged on the object when it differs from the field.
         /// </summary>
         /// <returns>true when the value changed.</returns>
-        public static bool ChangeProperty<T>(this INotifyPropertyChangedExt o, string propertyName, ref T field, T value) {
+        public static bool ChangeProperty<T>(this INotifyPropertyChangedExt notifier, string propertyName, ref T field, T value) {
             if(EqualityComparer<T>.Default.Equals(field, value)) {
                 return false;
             }
             field = value;
-            o.RaisePropertyChanged(propertyName);
+            notifier.RaisePropertyChanged(propertyName);
             return true;
         }
 
@@ -22,13 +22,13 @@ namespace EvneNo {
         /// on the object when the value differs.
         /// </summary>
         /// <returns>true when the value changed.</returns>
-        public static bool ChangeProperty<TTarget, T>(this INotifyPropertyChangedExt o, TTarget target, Expression<Func<T>> property, T value) {
+        public static bool ChangeProperty<TTarget, T>(this INotifyPropertyChangedExt notifier, TTarget target, Expression<Func<T>> property, T value) {
             var info = TypeHelper.ExtractPropertyInfo(property);
             if(EqualityComparer<T>.Default.Equals((T)info.GetValue(target, null), value)) {
                 return false;
             }
             info.SetValue(target, value, null);
-            o.RaisePropertyChanged(info.Name);
+            notifier.RaisePropertyChanged(info.Name);
             return true;
         }
     }
