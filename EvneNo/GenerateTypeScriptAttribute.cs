@@ -7,7 +7,7 @@ namespace EvneNo {
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Enum | AttributeTargets.Property)]
     public sealed class GenerateTypeScriptAttribute: Attribute {
         /// <summary>
-        /// The name is null or whitespace, yet it is reported as ArgumentNullException.
+        /// A path that is null or whitespace is reported as ArgumentNullException.
         /// </summary>
         public GenerateTypeScriptAttribute([CanBeNull] string fileName, [NotNull] string path, [CanBeNull] string name = null, bool isInterface = false) {
             if(path.IsNullOrWhiteSpace()){
