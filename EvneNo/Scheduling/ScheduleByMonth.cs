@@ -35,7 +35,7 @@ namespace EvneNo.Scheduling
             if (!DaysOfMonthSpecified) { return true; }
             if (daysOfMonth.Contains(now.Day)) { return true; }
             // In a 30-day month, 32 matches day 30.
-            return DateTime.DaysInMonth(now.Year, now.Month) == now.Day && daysOfMonth.Contains(32);
+            return DateTime.DaysInMonth(now.Year, now.Month) == now.Day && daysOfMonth.Contains((int)SpecialDay.LastDay);
         }
 
         /// <summary>
@@ -102,10 +102,10 @@ namespace EvneNo.Scheduling
 
             int? nextMonth = null;
 
-            var futureMonths = months.Cast<int>().ToList();
-            futureMonths.Sort();
+            var sortedMonths = months.Cast<int>().ToList();
+            sortedMonths.Sort();
 
-            foreach (var item in futureMonths)
+            foreach (var item in sortedMonths)
             {
                 if (item > month)
                 {
@@ -116,7 +116,7 @@ namespace EvneNo.Scheduling
 
             if (nextMonth == null)
             {
-                nextMonth = futureMonths.First();
+                nextMonth = sortedMonths.First();
                 firstDay = new DateTime(firstDay.Year + 1, nextMonth.Value, 1);
                 return;
             }
@@ -139,10 +139,9 @@ namespace EvneNo.Scheduling
                 if (day >= firstDayValue) { return day; }
             }
 
-            if (daysOfMonth.Contains(32))
+            if (daysOfMonth.Contains((int)SpecialDay.LastDay))
             {
-                int day = daysInMonth;
-                if (day >= firstDayValue) { return day; }
+                if (daysInMonth >= firstDayValue) { return daysInMonth; }
             }
             return null;
         }
